@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using ZenroNex.Core;
 using ZenroNex.Visual;
@@ -43,7 +44,10 @@ namespace SokoSave.Options
 			a.pane_types = null;
 			a.panes = null;
 
-			a.context_seed = null;
+			a.context_seed = new KeyValuePair<string, object>[]
+			{
+				new KeyValuePair<string, object>( ContextTag.PUZZLE_PREVIEW, new PuzzlePreview() )
+			};
 
 			return a;
 		}
