@@ -142,7 +142,7 @@ namespace SokoSave.Options
             // Keeps the container's margin around the panel while sizing it to the panel's
             // preferred height, e.g. container 80, panel 60, preferred 45 gives 20 + 45 = 65.
             int diff = update_container.Height - update_panel.Height;
-            update_container.Height = diff + update_panel.preferred_height;
+            update_container.Height = diff + update_panel.get_preferred_height();
             // Order must run from shortest to longest interval, because load picks the first
             // button whose interval is not below the stored value.
             intervals = new RadioButton[] { daily_radio, weekly_radio, monthly_radio };
@@ -220,7 +220,7 @@ namespace SokoSave.Options
                                       ProductUpdatePanel.ProductCheckedArgs e )
         {
             // An ERROR result leaves the flag false so the next activation tries again.
-            checked_version = e.result != ProductUpdatePanel.Result.ERROR;
+            checked_version = e.result != ProductUpdatePanel.Result.FAILED;
         }
 
         private MenuItem new_website_item()

@@ -28,7 +28,7 @@ namespace ZenroNex.Visual {
 					evaluate_size ( check<JSON_Array> ( v, "size" ), prefix );
 					break;
 				case "tabindex":
-					table [ prefix + "TabIndex" ] = check<JSON_Number> ( v, "tabindex" ).@int;
+					table [ prefix + "TabIndex" ] = check<JSON_Number> ( v, "tabindex" ).get_int ();
 					break;
 				// Keys not handled here go to the general resource reader.
 				default:
@@ -62,14 +62,14 @@ namespace ZenroNex.Visual {
 		}
 
 		private void evaluate_pair ( JSON_Array root, out int n1, out int n2 ) {
-			JSON_Value [] a = root.values;
+			JSON_Value [] a = root.get_values ();
 			// Exactly two elements are required; one or three numbers raise an error naming the
 			// source.
 			if ( a.Length != 2 )
 				throw new ApplicationException ( "Expected pair of numbers but found: " + root + " (" + source + ')' );
 
-			n1 = check<JSON_Number> ( a [ 0 ], null ).@int;
-			n2 = check<JSON_Number> ( a [ 1 ], null ).@int;
+			n1 = check<JSON_Number> ( a [ 0 ], null ).get_int ();
+			n2 = check<JSON_Number> ( a [ 1 ], null ).get_int ();
 		}
 	}
 }

@@ -66,7 +66,7 @@ namespace ZenroNex.Visual {
       }
     }
 
-    private static List<NamedColor> get_all_colors() {
+    public static List<NamedColor> get_all_colors() {
       List<NamedColor> colors=new List<NamedColor>();
       PropertyInfo[] names=typeof(Color).GetProperties(BindingFlags.Static|
                                                        BindingFlags.Public);

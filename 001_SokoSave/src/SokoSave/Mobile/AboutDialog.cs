@@ -46,7 +46,7 @@ public class AboutDialog : ZenroNex.Visual.MobileForm
     {
         // Any result other than Available clears the flag, so a later failed or negative check
         // reverts the menu to the website item.
-        newer_available = (e.result == ZenroNex.Visual.ProductUpdatePanel.Result.Available);
+        newer_available = (e.result == ZenroNex.Visual.ProductUpdatePanel.Result.OUTDATED);
         // The menu is rebuilt only when a newer release turns up; a negative result leaves the
         // website item in place.
         if (newer_available)

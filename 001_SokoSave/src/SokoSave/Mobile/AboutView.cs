@@ -13,7 +13,7 @@ namespace SokoSave.Mobile {
             InitializeComponent();
 
             //automatically resize the update panel
-            int up_height = update_panel.preferred_height;
+            int up_height = update_panel.get_preferred_height();
             update_panel.Height = up_height;
             // Pins the panel to the bottom edge; uses the height just set, so the two assignments
             // must stay in this order.
