@@ -38,7 +38,8 @@ namespace ZenroNex.Visual {
     /// <summary>
     /// Sets each property named under objectName ("$this" for the component itself), the neutral
     /// data first, so a culture's own data overrides it. Keys naming no writable property (Items,
-    /// ToolTip) are left to the caller; a string is converted to the property's type.
+    /// ToolTip) are left to the caller; names match in any case, and a string is converted to the
+    /// property's type.
     /// </summary>
     public void ApplyResources(object value,string objectName) {
       List<ResourceSet> chain=new List<ResourceSet>();
@@ -63,7 +64,7 @@ namespace ZenroNex.Visual {
             continue;
           }
 
-          PropertyDescriptor p=properties.Find(key.Substring(prefix.Length),false);
+          PropertyDescriptor p=properties.Find(key.Substring(prefix.Length),true);
           if (p==null||p.IsReadOnly) {
             continue;
           }

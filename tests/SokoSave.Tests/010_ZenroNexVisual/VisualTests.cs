@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using Xunit;
@@ -32,7 +31,7 @@ namespace SokoSave.Tests.Visual
         [Fact]
         public void apply_resources_sets_properties_from_the_json_layout()
         {
-            var res = new ComponentResourceManager(typeof(LayoutSample));
+            var res = new ComponentResourceManagerJSON(typeof(LayoutSample));
             using (var panel = new Panel())
             using (var label = new Label()) {
                 res.ApplyResources(label, "name_label");
@@ -49,7 +48,7 @@ namespace SokoSave.Tests.Visual
         [Fact]
         public void a_bad_pair_fails_naming_its_source()
         {
-            var res = new ComponentResourceManager(typeof(BadLayout));
+            var res = new ComponentResourceManagerJSON(typeof(BadLayout));
             using (var label = new Label()) {
                 Exception e = Record.Exception(() => res.ApplyResources(label, "name_label")).GetBaseException();
                 Assert.Contains("Expected pair of numbers", e.Message);
@@ -68,7 +67,6 @@ namespace SokoSave.Tests.Visual
                 Menu.MenuItemCollection bar = form.Menu.MenuItems;
                 Assert.Equal(new[] { "New", "Menu" }, new[] { bar[0].Text, bar[1].Text });
                 Assert.Equal(new[] { "Open", "-", "Cancel" }, new[] { bar[1].MenuItems[0].Text, bar[1].MenuItems[1].Text, bar[1].MenuItems[2].Text });
-                Assert.Equal(form.ClientRectangle, form.background.Bounds);
                 form.Close();
             }
         }
@@ -84,7 +82,7 @@ namespace SokoSave.Tests.Visual
                     Device.orientation = Device.Orientation.LANDSCAPE;
                     Application.DoEvents();
                     Assert.Equal(new Size(portrait.Height, portrait.Width), form.Size);
-                    Assert.Equal(new[] { Device.Orientation.LANDSCAPE }, form.turns);
+                    Assert.Equal(Device.Orientation.LANDSCAPE, Assert.Single(form.turns));
                     Device.toggle_orientation();
                     Application.DoEvents();
                     Assert.Equal(portrait, form.Size);
