@@ -402,10 +402,10 @@ namespace SokoSave.Core
 			result.Add(new ScorerPusherLine());
 			result.Add(new ScorerBoxLine());
 			result.Add(new ScorerTransition());
-			result.Add(new ScorerBoxFocus());
+			result.Add(new ScorerFocus());
 
 			if (p.is_multiban())
-				result.Add(new ScorerPusherFocus());
+				result.Add(new ScorerPusher());
 
 			return result.ToArray();
 		}
@@ -2042,7 +2042,7 @@ namespace SokoSave.Core
 		{
 			if (is_cursor_enabled())
 			{
-				puzzle.grid[cursor.y, cursor.x] &= ~CellMask.CURSOR_ALL;
+				puzzle.grid[cursor.y, cursor.x] &= ~CellMask.CURSOR_MASK;
 				_cursor = Coord.null_coord();
 				cursor_active = false;
 
@@ -2095,7 +2095,7 @@ namespace SokoSave.Core
 				cursor_active = true;
 
 				// Move the cursor marking to the new position.
-				puzzle.grid[_cursor.y, _cursor.x] &= ~CellMask.CURSOR_ALL;
+				puzzle.grid[_cursor.y, _cursor.x] &= ~CellMask.CURSOR_MASK;
 				puzzle.grid[c.y, c.x] |= cursor_mask(c);
 				_cursor = c;
 				return true;
@@ -2125,9 +2125,9 @@ namespace SokoSave.Core
 			CellMask m = cursor_mask(cursor);
 
 			// Only the cursor bits depend on the mode.
-			if (m != (puzzle.grid[cursor.y, cursor.x] & CellMask.CURSOR_ALL))
+			if (m != (puzzle.grid[cursor.y, cursor.x] & CellMask.CURSOR_MASK))
 			{
-				puzzle.grid[cursor.y, cursor.x] &= ~CellMask.CURSOR_ALL;
+				puzzle.grid[cursor.y, cursor.x] &= ~CellMask.CURSOR_MASK;
 				puzzle.grid[cursor.y, cursor.x] |= m;
 				return true;
 			}

@@ -8,8 +8,8 @@ namespace SokoSave.Core
         string  get_description();
 
         /// <summary>
-        /// pusher is the position the move starts from; revert must receive the same arguments as
-        /// the matching apply.
+        /// In apply, pusher is the position the move starts from; in revert, the position the
+        /// move ended on.
         /// </summary>
         void    apply(Coord pusher, Direction d, bool is_push);
         void    revert(Coord pusher, Direction d, bool is_push);

@@ -238,7 +238,7 @@ namespace SokoSave.Options {
         Game g, Coord start, Game.AssistMode mode) {
       List<Coord> result = new List<Coord>();
       Puzzle puzzle = g.puzzle;
-      Game.AssistMode mode_0 = g.assist_mode;
+      Game.AssistMode mode_0 = g.get_assist_mode();
       g.set_assist_mode(mode);
       // Clicking an already selected cell would deselect it and leave nothing highlighted.
       if (!puzzle.is_selected(start)) {
@@ -278,7 +278,7 @@ namespace SokoSave.Options {
     }
 
     private Game.AssistMode compute_assist_mode() {
-      Game.AssistMode result =  Game.AssistMode.NONE;
+      Game.AssistMode result =  Game.AssistMode.OFF;
       if (pusher_moves_switch.Checked) {
         result |= Game.AssistMode.PUSHER_MOVES;
       }

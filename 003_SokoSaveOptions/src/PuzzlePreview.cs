@@ -124,7 +124,7 @@ namespace SokoSave.Options {
       Game g = new Game(p);
       foreach (Scorer item in g.scorers) {
         scorers.Add(new ScorerPreview(s = rng.Next(s) + 1,
-                                      item.name, item.short_name));
+                                      item.get_name(), item.get_short_name()));
       }
       return new ScoreOverlay(VisualOptions.overlay_font, Color.White, 
                               HorizontalAlignment.Right, scorers);

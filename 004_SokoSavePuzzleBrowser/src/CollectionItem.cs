@@ -39,7 +39,7 @@ public class CollectionItem: EnumerableItem {
                     PuzzleDisposition d;
                     if (dispositions == null ||
                         !dispositions.TryGetValue(source.path.full_name, out d)) {
-                        d = PuzzleDisposition.PUZZLE_DISPOSITION_NONE;
+                        d = PuzzleDisposition.NONE;
                     }
                     items.Add(new PuzzleItem(source, d));
                 }

@@ -91,9 +91,9 @@ public class PuzzleItem: Item {
     /// </summary>
     private static string disposition_image_tag(PuzzleDisposition x) {
         switch (x) {
-        case PuzzleDisposition.PUZZLE_DISPOSITION_TOUCHED:
+        case PuzzleDisposition.TOUCHED:
             return IMAGE_DISPOSITION_TOUCHED_TAG;
-        case PuzzleDisposition.PUZZLE_DISPOSITION_SOLVED:
+        case PuzzleDisposition.SOLVED:
             return IMAGE_DISPOSITION_SOLVED_TAG;
         default:
             return IMAGE_DISPOSITION_NONE_TAG;
@@ -101,9 +101,9 @@ public class PuzzleItem: Item {
     }
     private static string disposition_image_name(PuzzleDisposition x) {
         switch (x) {
-        case PuzzleDisposition.PUZZLE_DISPOSITION_TOUCHED:
+        case PuzzleDisposition.TOUCHED:
             return "puzzletouched";
-        case PuzzleDisposition.PUZZLE_DISPOSITION_SOLVED:
+        case PuzzleDisposition.SOLVED:
             return "puzzlesolved";
         default:
             return "puzzle";

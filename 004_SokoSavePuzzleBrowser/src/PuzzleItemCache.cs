@@ -103,7 +103,7 @@ public class PuzzleItemCache: ItemCache {
                     if (item != null)
                         if (!unsolved ||
                             item.get_disposition() !=
-                            PuzzleDisposition.PUZZLE_DISPOSITION_SOLVED)
+                            PuzzleDisposition.SOLVED)
                             return item;
                 }
         }
@@ -123,7 +123,7 @@ public class PuzzleItemCache: ItemCache {
                     if (item != null) {
                         s = SiblingState.FOUND;
                         if (item.get_disposition()
-                            != PuzzleDisposition.PUZZLE_DISPOSITION_SOLVED) {
+                            != PuzzleDisposition.SOLVED) {
                             s = SiblingState.FOUND_UNSOLVED;
                             break;
                         }
@@ -136,7 +136,7 @@ public class PuzzleItemCache: ItemCache {
     public PuzzleDisposition get_puzzle_disposition(VirtualPath p) {
         PuzzleItem item = find(p) as PuzzleItem;
         return item == null ?
-            PuzzleDisposition.PUZZLE_DISPOSITION_NONE :
+            PuzzleDisposition.NONE :
             item.get_disposition();
     }
     /// <summary>

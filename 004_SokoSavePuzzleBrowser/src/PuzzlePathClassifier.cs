@@ -59,7 +59,7 @@ public class PuzzlePathClassifier: PathClassifier {
         // Puzzles missing from the cache count as untouched.
         if (dispositions == null ||
             !dispositions.TryGetValue(name, out disposition)) {
-            disposition = PuzzleDisposition.PUZZLE_DISPOSITION_NONE;
+            disposition = PuzzleDisposition.NONE;
         }
         return disposition;
     }

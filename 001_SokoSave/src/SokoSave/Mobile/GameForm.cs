@@ -937,7 +937,7 @@ namespace SokoSave.Mobile
 				game = new Game(p);
 
 				// A saved snapshot is only looked for when the cache marks the puzzle as not NEW.
-				if(puzzle_item_cache.get_puzzle_disposition(src.path) != PuzzleDisposition.NEW)
+				if(puzzle_item_cache.get_puzzle_disposition(src.path) != PuzzleDisposition.NONE)
 				{
 					restore_snapshot();
 				}
@@ -1094,7 +1094,7 @@ namespace SokoSave.Mobile
 
 		private void refresh_cached_disposition()
 		{
-			puzzle_item_cache.set_puzzle_disposition(game.puzzle.source.path, game.disposition);
+			puzzle_item_cache.set_puzzle_disposition(game.puzzle.source.path, game.get_disposition());
 		}
 
 		/// <summary>
@@ -1106,17 +1106,17 @@ namespace SokoSave.Mobile
 
 			if(Core.CoreOptions.highlight_pusher_moves)
 			{
-				result |= Game.AssistMode.PUSHER_MOVE_HIGHLIGHT;
+				result |= Game.AssistMode.PUSHER_MOVES;
 			}
 
 			if(Core.CoreOptions.highlight_box_moves)
 			{
-				result |= Game.AssistMode.BOX_MOVE_HIGHLIGHT;
+				result |= Game.AssistMode.BOX_MOVES;
 			}
 
 			if(Core.CoreOptions.highlight_movable_boxes)
 			{
-				result |= Game.AssistMode.MOVABLE_BOX_HIGHLIGHT;
+				result |= Game.AssistMode.MOVABLE_BOXES;
 			}
 
 			return(result);
@@ -1705,7 +1705,7 @@ namespace SokoSave.Mobile
 		{
 			// Dragging the position track jumps straight to a history position. The other actions
 			// fire only while e.active is true.
-			if(e.action == PlaybackAction.POSITION_TRACK)
+			if(e.action == PlaybackAction.JUMP)
 			{
 				animator.stop();
 				playback_jump(e.value);
