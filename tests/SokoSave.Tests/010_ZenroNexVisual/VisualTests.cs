@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Windows.Forms;
 using Xunit;
+using ZenroNex.Core;
 using ZenroNex.Visual;
 
 namespace SokoSave.Tests.Visual
@@ -95,15 +97,15 @@ namespace SokoSave.Tests.Visual
         }
 
         [Theory]
-        [InlineData(96, 96, 10, 10, 15)]
-        [InlineData(130, 96, 10, 10, 15)]
-        [InlineData(192, 192, 10, 20, 31)]
-        [InlineData(288, 192, 10, 20, 31)]
-        public void dpi_is_coerced_and_metrics_scaled(int dpi, int coerced, int lores, int scaled_lores, int hires_or_halved)
+        [InlineData(96, 96, 10, 15)]
+        [InlineData(130, 96, 10, 15)]
+        [InlineData(192, 192, 20, 31)]
+        [InlineData(288, 192, 20, 31)]
+        public void dpi_is_coerced_and_metrics_scaled(int dpi, int coerced, int lores_10, int hires_31)
         {
             Assert.Equal(coerced, Device.Dpi.coerce_dpi(dpi));
-            Assert.Equal(scaled_lores, Device.Dpi.scale_lores_metric(coerced, lores));
-            Assert.Equal(hires_or_halved, Device.Dpi.scale_hires_metric(coerced, 31));
+            Assert.Equal(lores_10, Device.Dpi.scale_lores_metric(coerced, 10));
+            Assert.Equal(hires_31, Device.Dpi.scale_hires_metric(coerced, 31));
         }
 
         [Fact]
@@ -123,6 +125,42 @@ namespace SokoSave.Tests.Visual
             using (Icon file = Shell.get_file_icon_by_extension("a.txt", Shell.IconSize.LARGE)) {
                 Assert.Equal(new Size(16, 16), folder.Size);
                 Assert.Equal(new Size(32, 32), file.Size);
+            }
+        }
+    
+        [Fact]
+        public void split_view_stacks_or_sides_its_views_and_keeps_the_split()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "sokosave-tests-" + Guid.NewGuid()));
+            Preferences.application_id = "SokoSave.Tests";
+            var shared = new Label();
+            using (var form = new Form { ClientSize = new Size(200, 200) }) {
+                var first = new OrientedSplitView { Dock = DockStyle.Fill, is_split = true, pref_root = "tests.split" };
+                first.primary_view = new Label();
+                first.secondary_view = shared;
+                form.Controls.Add(first);
+                form.Show();
+                Application.DoEvents();
+                // Portrait: stacked, split in the middle, until the user drags the splitter.
+                Assert.True(shared.Parent.Top > 0);
+                ((SplitContainer)first.Controls[0]).SplitterDistance = 50;
+                Assert.Equal("25", Preferences.user.get_string("tests.split.split"));
+
+                var second = new OrientedSplitView { Dock = DockStyle.Fill, is_split = true };
+                form.Controls.Add(second);
+                second.pref_root = "tests.split";
+                second.secondary_view = shared;
+                Assert.Same(second, shared.Parent.Parent.Parent);
+                Assert.Equal(50, ((SplitContainer)second.Controls[0]).SplitterDistance);
+                try {
+                    Device.orientation = Device.Orientation.LANDSCAPE;
+                    Application.DoEvents();
+                    Assert.Equal(0, shared.Parent.Top);
+                    Assert.True(shared.Parent.Left > 0);
+                } finally {
+                    Device.orientation = Device.Orientation.PORTRAIT;
+                }
+                form.Close();
             }
         }
     }
