@@ -197,9 +197,74 @@ namespace SokoSave.Core
 
         private static string path_program { get { return AppDomain.CurrentDomain.BaseDirectory; } }
 
-        private static string path_sokouser_default
+        private static string path_sokouser_default { get { return Path.Combine("%documents%", "SokoSave"); } }
+
+        private static PathExpander _path_expander;
+
+        /// <summary>
+        /// Macros: %program% the program folder, %documents% the user's documents (home) folder.
+        /// </summary>
+        public static PathExpander path_expander
         {
-            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "SokoSave"); }
+            get
+            {
+                if (_path_expander == null)
+                {
+                    PathExpander x = new PathExpander();
+                    x.add("program", delegate { return path_program; });
+                    x.add("documents", delegate { return Environment.GetFolderPath(Environment.SpecialFolder.Personal); });
+                    _path_expander = x;
+                }
+                return _path_expander;
+            }
+        }
+
+        // }}}
+        // {{{ stored paths
+
+        /// <summary>
+        /// A path stored under key as its serialized JSON object, folders collapsed; fallback is
+        /// the same text for an absent key. Null when neither is there.
+        /// </summary>
+        public static VirtualPath path_get(string key, string fallback)
+        {
+            string s = Preferences.user.get_string(key, fallback);
+            return s == null ? null : restore_path((JSON_Object)new JSON_Parser(s, key).parse());
+        }
+
+        public static void path_set(string key, VirtualPath value)
+        {
+            Preferences.user.set_string(key, value == null ? null : JSON_Factory.create(collapse_paths(value.serialize(new Serializer()))).ToString());
+        }
+
+        private static Dictionary<string, object> collapse_paths(Dictionary<string, object> d)
+        {
+            Dictionary<string, object> result = new Dictionary<string, object>();
+            foreach (KeyValuePair<string, object> e in d)
+            {
+                if (e.Key == FilePath.PATH_KEY && e.Value is string)
+                    result[e.Key] = path_expander.collapse((string)e.Value);
+                else if (e.Value is Dictionary<string, object>)
+                    result[e.Key] = collapse_paths((Dictionary<string, object>)e.Value);
+                else
+                    result[e.Key] = e.Value;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// The path types of FilePath and PuzzleLoader.PuzzlePath; others give null.
+        /// </summary>
+        private static VirtualPath restore_path(JSON_Object o)
+        {
+            Dictionary<string, JSON_Value> d = o.get_values();
+            string type = ((JSON_String)d[FilePath.TYPE_KEY]).get_string();
+
+            if (type == FilePath.TYPE)
+                return new FilePath(path_expander.expand(((JSON_String)d[FilePath.PATH_KEY]).get_string()));
+            if (type == PuzzleLoader.PuzzlePath.TYPE)
+                return new PuzzleLoader.PuzzlePath(restore_path((JSON_Object)d["archive"]), ((JSON_Number)d["number"]).get_int());
+            return null;
         }
 
         // }}}
