@@ -131,7 +131,9 @@ namespace SokoSave.Tests.Visual
         [Fact]
         public void split_view_stacks_or_sides_its_views_and_keeps_the_split()
         {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "sokosave-tests-" + Guid.NewGuid()));
+            string config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
             Preferences.application_id = "SokoSave.Tests";
             var shared = new Label();
             using (var form = new Form { ClientSize = new Size(200, 200) }) {
@@ -159,6 +161,10 @@ namespace SokoSave.Tests.Visual
                     Assert.True(shared.Parent.Left > 0);
                 } finally {
                     Device.orientation = Device.Orientation.PORTRAIT;
+                    Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+                    Preferences.application_id = "SokoSave.Tests";
+                    if (Directory.Exists(folder))
+                        Directory.Delete(folder, true);
                 }
                 form.Close();
             }
