@@ -37,6 +37,7 @@ namespace SokoSave.Core
         WEST       =   524288,
 
         ANIMATION_BASE = 1048576,
+        ANIMATION_MASK = ~(ANIMATION_BASE - 1),
 
         // directions
         DIRECTION_MASK = UP | DOWN | LEFT | RIGHT |

@@ -48,7 +48,7 @@ public class SkinCommon : SkinBase {
 	public override SkinTiles get_tiles(int s) { return new Tiles(this, s); }
 
 	/// <inheritdoc />
-	public override int tile_size { get { return _unscaled_tiles[CellMask.wall].Width; } }
+	public override int tile_size { get { return _unscaled_tiles[CellMask.WALL].Width; } }
 
 	/// <inheritdoc />
 	public override int pusher_frame_count { get { return animation_frame_count; } }
@@ -110,13 +110,13 @@ public class SkinCommon : SkinBase {
 			// A sheet of height 320 whose definition reaches row 9 (ten rows) gives 32-pixel
 			// tiles.
 			int size = infer_tile_size(def, t);
-			assign(tiles, CellMask.empty, false, t, EMPTY_KEY, def, size);
-			assign(tiles, CellMask.empty_g, false, t, EMPTY_GOAL_KEY, def, size);
-			assign(tiles, CellMask.pusher, false, t, PUSHER_KEY, def, size);
-			assign(tiles, CellMask.pusher_g, false, t, PUSHER_GOAL_KEY, def, size);
-			assign(tiles, CellMask.box, false, t, BOX_KEY, def, size);
-			assign(tiles, CellMask.box_g, false, t, BOX_GOAL_KEY, def, size);
-			assign(tiles, CellMask.wall, false, t, WALL_SOLO_KEY, def, size);
+			assign(tiles, CellMask.EMPTY, false, t, EMPTY_KEY, def, size);
+			assign(tiles, CellMask.GOAL, false, t, EMPTY_GOAL_KEY, def, size);
+			assign(tiles, CellMask.PUSHER_OFF_GOAL, false, t, PUSHER_KEY, def, size);
+			assign(tiles, CellMask.PUSHER_ON_GOAL, false, t, PUSHER_GOAL_KEY, def, size);
+			assign(tiles, CellMask.BOX_OFF_GOAL, false, t, BOX_KEY, def, size);
+			assign(tiles, CellMask.BOX_ON_GOAL, false, t, BOX_GOAL_KEY, def, size);
+			assign(tiles, CellMask.WALL, false, t, WALL_SOLO_KEY, def, size);
 			extract_continuous_walls(tiles, t, def, size);
 			extract_animations(tiles, t, def, size);
 			extract_oriented(tiles, t, def, size);
@@ -155,16 +155,16 @@ public class SkinCommon : SkinBase {
 	/// </summary>
 	private static void extract_continuous_walls(
 		Dictionary<CellMask,Image> tiles, Image src, SkinDef def, int size) {
-		CellMask WALL = CellMask.wall;
-		CellMask N = CellMask.N;
-		CellMask NE = CellMask.NE;
-		CellMask E = CellMask.E;
-		CellMask SE = CellMask.SE;
-		CellMask S = CellMask.S;
-		CellMask SW = CellMask.SW;
-		CellMask W = CellMask.W;
-		CellMask NW = CellMask.NW;
-		Image default_wall = tiles[CellMask.wall];
+		CellMask WALL = CellMask.WALL;
+		CellMask N = CellMask.UP;
+		CellMask NE = CellMask.NORTH;
+		CellMask E = CellMask.RIGHT;
+		CellMask SE = CellMask.EAST;
+		CellMask S = CellMask.DOWN;
+		CellMask SW = CellMask.SOUTH;
+		CellMask W = CellMask.LEFT;
+		CellMask NW = CellMask.WEST;
+		Image default_wall = tiles[CellMask.WALL];
 		Image wall;
 		// A diagonal neighbour alone does not join walls, so these masks reuse the solo tile.
 		tiles[WALL|NE] = tiles[WALL|SE] = tiles[WALL|SW] = tiles[WALL|NW] = default_wall;
@@ -196,8 +196,8 @@ public class SkinCommon : SkinBase {
 		// key must also resolve, since a missing one converts to column 0.
 		bool has_orientation = (search(PUSHER_ORIENT_KEY, def) != null);
 		if(has_orientation) {
-			extract_oriented(tiles, CellMask.pusher, src, PUSHER_ORIENT_KEY, def, size);
-			extract_oriented(tiles, CellMask.pusher_g, src, PUSHER_GOAL_ORIENT_KEY, def, size);
+			extract_oriented(tiles, CellMask.PUSHER_OFF_GOAL, src, PUSHER_ORIENT_KEY, def, size);
+			extract_oriented(tiles, CellMask.PUSHER_ON_GOAL, src, PUSHER_GOAL_ORIENT_KEY, def, size);
 		}
 	}
 
@@ -216,10 +216,10 @@ public class SkinCommon : SkinBase {
 		int nframes = compute_animation_frame_count(src, def, size);
 		animation_frame_count = nframes;
 		if(nframes != 0) {
-			assign_frames(tiles, CellMask.pusher | CellMask.selected, src, PUSHER_FRAMES_KEY, def, size, nframes);
-			assign_frames(tiles, CellMask.pusher_g | CellMask.selected, src, PUSHER_GOAL_FRAMES_KEY, def, size, nframes);
-			assign_frames(tiles, CellMask.box | CellMask.selected, src, BOX_FRAMES_KEY, def, size, nframes);
-			assign_frames(tiles, CellMask.box_g | CellMask.selected, src, BOX_GOAL_FRAMES_KEY, def, size, nframes);
+			assign_frames(tiles, CellMask.PUSHER_OFF_GOAL | CellMask.SELECTED, src, PUSHER_FRAMES_KEY, def, size, nframes);
+			assign_frames(tiles, CellMask.PUSHER_ON_GOAL | CellMask.SELECTED, src, PUSHER_GOAL_FRAMES_KEY, def, size, nframes);
+			assign_frames(tiles, CellMask.BOX_OFF_GOAL | CellMask.SELECTED, src, BOX_FRAMES_KEY, def, size, nframes);
+			assign_frames(tiles, CellMask.BOX_ON_GOAL | CellMask.SELECTED, src, BOX_GOAL_FRAMES_KEY, def, size, nframes);
 		}
 	}
 
@@ -477,14 +477,14 @@ public class SkinCommon : SkinBase {
 		}
 
 		public override void render(CellMask mask, Graphics g, Point p) {
-			bool wall_continues = ((mask & CellMask.wall) != 0);
+			bool wall_continues = ((mask & CellMask.WALL) != 0);
 			bool wall_finite = ((mask & TILE_MASK) != 0);
 			if(wall_continues) {
 				render_wall(mask, g, p);
 			} else if(wall_finite) {
 				render_tile(mask, g, p);
 			}
-			if((mask & CellMask.cursor) != 0) { render_cursor(mask, g, p); }
+			if((mask & CellMask.CURSOR) != 0) { render_cursor(mask, g, p); }
 		}
 
 		private void render_tile(CellMask mask, Graphics g, Point p) {
@@ -493,27 +493,27 @@ public class SkinCommon : SkinBase {
 			Image i = get_scaled_tile(m);
 			// Fallback chain: drop animation or orientation first, then selection, then all; when
 			// selection is dropped, a ring is drawn instead so the state stays visible.
-			if(i == null && (m & (CellMask.any_animation|CellMask.any_orientation)) != 0) {
-				m &= ~(CellMask.any_animation | CellMask.any_orientation);
+			if(i == null && (m & (CellMask.ANIMATION_MASK|CellMask.DIRECTION_MASK)) != 0) {
+				m &= ~(CellMask.ANIMATION_MASK | CellMask.DIRECTION_MASK);
 				i = get_scaled_tile(m);
 			}
-			if(i == null && (m & CellMask.selected) != 0) {
-				m &= ~CellMask.selected;
+			if(i == null && (m & CellMask.SELECTED) != 0) {
+				m &= ~CellMask.SELECTED;
 				selected = true;
 				i = get_scaled_tile(m);
 			}
-			if(i == null && (m & (CellMask.any_animation|CellMask.any_orientation|
-				                   CellMask.selected)) != 0) {
-				m &= ~(CellMask.any_animation | CellMask.any_orientation | CellMask.selected);
+			if(i == null && (m & (CellMask.ANIMATION_MASK|CellMask.DIRECTION_MASK|
+				                   CellMask.SELECTED)) != 0) {
+				m &= ~(CellMask.ANIMATION_MASK | CellMask.DIRECTION_MASK | CellMask.SELECTED);
 				selected = true;
 				i = get_scaled_tile(m);
 			}
 			// If even the plain mask has no tile, i is null here and DrawImage throws.
 			g.DrawImage(i, p.X, p.Y);
-			if(highlight_deadlocked && ((mask & CellMask.deadlocked) != 0)) {
+			if(highlight_deadlocked && ((mask & CellMask.DEAD) != 0)) {
 				render_deadlocked(g, p);
 			}
-			if((mask & CellMask.highlighted) != 0) { render_highlighted(g, p); }
+			if((mask & CellMask.REACHABLE) != 0) { render_highlighted(g, p); }
 			if(selected) { render_selected(g, p); }
 		}
 
@@ -531,14 +531,14 @@ public class SkinCommon : SkinBase {
 		private void splat_wall_quadrant(CellMask quadrant, CellMask mask, Graphics g) {
 			int size = owner.tile_size;
 			Size slice = owner.wall_slice;
-			bool top = ((quadrant & CellMask.N) != 0);
-			bool left = ((quadrant & CellMask.W) != 0);
+			bool top = ((quadrant & CellMask.UP) != 0);
+			bool left = ((quadrant & CellMask.LEFT) != 0);
 			// Top-left quadrant is slice-sized; the others take the rest of the tile, so a zero
 			// slice dimension removes those quadrants.
 			Rectangle rect = new Rectangle(left ? 0 : slice.Width, top ? 0 : slice.Height,
 				left ? slice.Width : size - slice.Width, top ? slice.Height : size - slice.Height);
 			if(rect.Width != 0 && rect.Height != 0) {
-				CellMask m = (mask & (CellMask.wall | quadrant));
+				CellMask m = (mask & (CellMask.WALL | quadrant));
 				// Throws if a neighbour combination has no entry; extract_continuous_walls must
 				// cover every quadrant mask.
 				Image i = owner.unscaled_tiles[m];

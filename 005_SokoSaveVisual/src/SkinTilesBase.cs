@@ -56,8 +56,8 @@ public abstract class SkinTilesBase<T>: SkinTiles, IDisposable {
 	}
 
 	protected void render_cursor(CellMask m, Graphics g, Point p) {
-		Color color = ((m & CellMask.cursor_green) != 0 ? Color.Lime :
-			             ((m & CellMask.cursor_red) != 0 ? Color.Red : Color.LightGray));
+		Color color = ((m & CellMask.LEGAL) != 0 ? Color.Lime :
+			             ((m & CellMask.ILLEGAL) != 0 ? Color.Red : Color.LightGray));
 		using(Brush b = new SolidBrush(Color.Black), c = new SolidBrush(color)) {
 			render_cursor(g, b, new Point(p.X+1, p.Y+1));
 			render_cursor(g, c, p);
