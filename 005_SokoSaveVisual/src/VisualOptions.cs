@@ -43,8 +43,10 @@ public static class VisualOptions {
 	public static VirtualPath skin {
 		get {
 			if(_skin == null) {
-				_skin = CoreOptions.path_get(SKIN,
-					Path.Combine(CoreOptions.path_skins_factory, SKIN_DEFAULT));
+				_skin = CoreOptions.path_get(SKIN, null);
+			}
+			if(_skin == null) {
+				_skin = new FilePath(Path.Combine(CoreOptions.path_skins_factory, SKIN_DEFAULT));
 			}
 			return _skin;
 		}

@@ -8,9 +8,9 @@ using SokoSave.Visual;
 using Xunit;
 using ZenroNex.Core;
 
-namespace SokoSave.Tests.Visual
+namespace SokoSave.Tests.PuzzleVisual
 {
-    public class VisualTests
+    public class PuzzleVisualTests
     {
         static Color tile_color(int col, int row) { return Color.FromArgb(255, 20 + col * 25, 20 + row * 40, 90); }
 
