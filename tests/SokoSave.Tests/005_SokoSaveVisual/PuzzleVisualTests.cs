@@ -53,6 +53,7 @@ namespace SokoSave.Tests.PuzzleVisual
                 Assert.Equal(tile_color(2, 2), sample(s.unscaled_tiles[CellMask.WALL | CellMask.DOWN]));
                 Assert.Equal(tile_color(3, 2), sample(s.unscaled_tiles[CellMask.WALL | CellMask.LEFT | CellMask.WEST | CellMask.UP]));
             }
+            File.Delete(path);
             path = draw_sheet(8, 5, 8);          // no ratio key: rows guessed, animation rows
             using (SkinCommon s = new SkinCommon(new FilePath(path)))
             {
@@ -61,6 +62,7 @@ namespace SokoSave.Tests.PuzzleVisual
                 Assert.Equal(tile_color(2, 3), sample(s.unscaled_tiles[CellMask.PUSHER_OFF_GOAL | CellMask.SELECTED | frame2]));
                 Assert.Equal(tile_color(5, 4), sample(s.unscaled_tiles[CellMask.BOX_OFF_GOAL | CellMask.SELECTED | (CellMask) (5 * (int) CellMask.ANIMATION_BASE)]));
             }
+            File.Delete(path);
         }
 
         [Theory]
@@ -72,6 +74,7 @@ namespace SokoSave.Tests.PuzzleVisual
             using (Bitmap b = new Bitmap(w, h)) b.Save(path, ImageFormat.Png);
             SkinCommon.Exception e = Assert.Throws<SkinCommon.Exception>(() => new SkinCommon(new FilePath(path)));
             Assert.Equal(message + ": " + path, e.Message);
+            File.Delete(path);
         }
 
         static Puzzle puzzle(params string[] lines)
