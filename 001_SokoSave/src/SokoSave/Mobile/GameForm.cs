@@ -913,7 +913,7 @@ namespace SokoSave.Mobile
 					invoke_slow(delegate
 					{
 						close_puzzle();
-						open_puzzle(sibling.source);
+						open_puzzle(sibling.get_source());
 					});
 
 					result = true;
@@ -1790,8 +1790,8 @@ namespace SokoSave.Mobile
 
 		private void refresh_sibling_items()
 		{
-			PuzzleItemCache.SiblingState state_prev = PuzzleItemCache.SiblingState.NO_SIBLING;
-			PuzzleItemCache.SiblingState state_next = PuzzleItemCache.SiblingState.NO_SIBLING;
+			PuzzleItemCache.SiblingState state_prev = PuzzleItemCache.SiblingState.NOT_FOUND;
+			PuzzleItemCache.SiblingState state_next = PuzzleItemCache.SiblingState.NOT_FOUND;
 
 			if(game != null)
 			{
@@ -1821,11 +1821,11 @@ namespace SokoSave.Mobile
 			MenuItem    item_any,
 			MenuItem    item_unsolved )
 		{
-			item_any.Enabled = (state != PuzzleItemCache.SiblingState.NO_SIBLING);
+			item_any.Enabled = (state != PuzzleItemCache.SiblingState.NOT_FOUND);
 
 			// The unsolved item is enabled only when the sibling found is unsolved; the plain item
 			// is enabled for any sibling.
-			item_unsolved.Enabled = (state == PuzzleItemCache.SiblingState.SIBLING_UNSOLVED);
+			item_unsolved.Enabled = (state == PuzzleItemCache.SiblingState.FOUND_UNSOLVED);
 		}
 
 		private void show_instructions()
