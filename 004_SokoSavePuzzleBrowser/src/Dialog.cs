@@ -81,7 +81,7 @@ public class Dialog: BrowserDialog {
     private static Inspector[] get_inspectors(out string fallback_tag) {
         Inspector i1 = new PreviewInspector();
         Inspector i2 = new DetailsInspector();
-        fallback_tag = i1.tag;
+        fallback_tag = i1.get_tag();
         return new Inspector[] { i1, i2 };
     }
     public static PuzzleItemCache create_item_cache(GameCache game_cache) {

@@ -88,7 +88,7 @@ public class TaggedImageList : IDisposable
          opened ? FOLDER_OPENED_TAG : FOLDER_CLOSED_TAG,
          delegate
             {
-            return Shell.get_folder_icon_generic(opened ? Shell.FolderState.OPEN : Shell.FolderState.CLOSED, 
+            return Shell.get_folder_icon_generic(opened ? Shell.FolderState.OPENED : Shell.FolderState.CLOSED, 
                                                  large ? Shell.IconSize.LARGE : Shell.IconSize.SMALL);
             }
          );
