@@ -67,7 +67,9 @@ namespace ZenroNex.Browser
       {
         get
           {
-            return to_item(SelectedNode);
+            // Mono forgets the selection with the handle, so a closed dialog answers from the
+            // node kept when the handle went.
+            return to_item(closed_node != null && !IsHandleCreated ? closed_node : SelectedNode);
           }
       }
     
@@ -87,6 +89,7 @@ namespace ZenroNex.Browser
 
     private ItemCache             _item_cache;
     private TaggedImageList       tagged_images;
+    private TreeNode              closed_node;
 
     private System.ComponentModel.IContainer components = null;
 
@@ -450,6 +453,13 @@ namespace ZenroNex.Browser
           }
 
         return false;
+      }
+
+    protected override void          OnHandleDestroyed(EventArgs e)
+      {
+        closed_node = SelectedNode;
+
+        base.OnHandleDestroyed(e);
       }
 
     protected override void Dispose(bool disposing)

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using Xunit;
+using SokoSave.Tests.Core;
 using ZenroNex.Browser;
 using ZenroNex.Core;
 
@@ -10,23 +11,18 @@ namespace SokoSave.Tests.Browser
     public class DirBrowserDialogTests
     {
         [Fact]
-        public void choose_opens_on_the_preselected_folder_and_returns_it()
+        public void choose_opens_on_the_preselected_folder_and_returns_it_after_ok()
         {
-            TestHome.use();
-            string dir = Path.Combine(Path.GetTempPath(), "dirbrowser-" + Guid.NewGuid().ToString("N"), "inner");
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "file.txt"), "");
-            try
+            using (UserDataFolder home = new UserDataFolder())
             {
+                string dir = Path.Combine(home.folder, "pick", "inner");
+                Directory.CreateDirectory(dir);
+                File.WriteAllText(Path.Combine(dir, "file.txt"), "");
                 using (DirBrowserDialog d = new DirBrowserDialog())
                 {
                     d.Shown += delegate { d.DialogResult = DialogResult.OK; };
                     Assert.Equal(dir, d.choose(new FilePath(dir)).FullName.TrimEnd('/'));
                 }
-            }
-            finally
-            {
-                Directory.Delete(Path.GetDirectoryName(dir), true);
             }
         }
     }

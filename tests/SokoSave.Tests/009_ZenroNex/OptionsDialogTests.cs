@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using Xunit;
 using ZenroNex.Core;
 using ZenroNex.Options;
-using SokoSave.Tests.Browser;
+using SokoSave.Tests.Core;
 
 namespace SokoSave.Tests.Options
 {
@@ -48,28 +48,30 @@ namespace SokoSave.Tests.Options
         [Fact]
         public void ok_validates_and_saves_only_loaded_panes_and_the_last_pane_reopens()
         {
-            TestHome.use();
-            TestPane b = new TestPane("b"), a = new TestPane("a"), seed = new TestPane("seed");
-            Adaptor adaptor = new Adaptor {
-                preference_tag = "test" + Guid.NewGuid().ToString("N"),
-                panes = new Pane[] { b, a },
-                context_seed = new[] { new KeyValuePair<string, object>("seed", seed) },
-            };
-            Assert.True(show(adaptor, d => d.DialogResult = DialogResult.OK));
-            Assert.Equal(new[] { "load", "activate", "validate", "save", "deactivate" }, a.calls);
-            Assert.Empty(b.calls);
-            Assert.Equal("options." + adaptor.preference_tag + ".panes", a.pref_root);
-            Assert.Equal(new[] { "dispose" }, seed.calls);
+            using (new UserDataFolder())
+            {
+                TestPane b = new TestPane("b"), a = new TestPane("a"), seed = new TestPane("seed");
+                Adaptor adaptor = new Adaptor {
+                    preference_tag = "test",
+                    panes = new Pane[] { b, a },
+                    context_seed = new[] { new KeyValuePair<string, object>("seed", seed) },
+                };
+                Assert.True(show(adaptor, d => d.DialogResult = DialogResult.OK));
+                Assert.Equal(new[] { "load", "activate", "validate", "save", "deactivate" }, a.calls);
+                Assert.Empty(b.calls);
+                Assert.Equal("options." + adaptor.preference_tag + ".panes", a.pref_root);
+                Assert.Equal(new[] { "dispose" }, seed.calls);
 
-            // Switching to b and cancelling saves nothing; the next dialog opens on b.
-            a.calls.Clear();
-            adaptor.context_seed = null;
-            Assert.False(show(adaptor, d => { tabs(d).SelectedIndex = 1; d.DialogResult = DialogResult.Cancel; }));
-            Assert.DoesNotContain("save", a.calls.Concat(b.calls));
-            Assert.Equal(new[] { "load", "activate", "deactivate" }, b.calls);
-            b.calls.Clear();
-            Assert.True(show(adaptor, d => d.DialogResult = DialogResult.OK));
-            Assert.Equal(new[] { "load", "activate", "validate", "save", "deactivate" }, b.calls);
+                // Switching to b and cancelling saves nothing; the next dialog opens on b.
+                a.calls.Clear();
+                adaptor.context_seed = null;
+                Assert.False(show(adaptor, d => { tabs(d).SelectedIndex = 1; d.DialogResult = DialogResult.Cancel; }));
+                Assert.DoesNotContain("save", a.calls.Concat(b.calls));
+                Assert.Equal(new[] { "load", "activate", "deactivate" }, b.calls);
+                b.calls.Clear();
+                Assert.True(show(adaptor, d => d.DialogResult = DialogResult.OK));
+                Assert.Equal(new[] { "load", "activate", "validate", "save", "deactivate" }, b.calls);
+            }
         }
     }
 }

@@ -357,6 +357,8 @@ namespace ZenroNex.Options {
         private void select_pane(int pane) {
             // A negative index, such as a tag not found, falls back to the first tab.
             tab_control.SelectedIndex = pane >= 0 ? pane : 0;
+            // The tab may already be the selected one, which raises no change event.
+            tab_changed(tab_control, EventArgs.Empty);
         }
         
         protected override string help_section() {
