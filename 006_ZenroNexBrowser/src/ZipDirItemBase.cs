@@ -15,9 +15,12 @@ public abstract class ZipDirItemBase : DirItemBase
    {
    /// <summary>
    /// The path of a member of an archive: the archive's path, a slash and the entry name.
+   /// Serialized as {"type": "zip", "archive": the archive's, "entry": the entry name}.
    /// </summary>
    public class EntryPath : VirtualPath
       {
+      public const string TYPE = "zip";
+
       public EntryPath(VirtualPath archive, string entry)
          {
          this.archive = archive;
@@ -81,6 +84,7 @@ public abstract class ZipDirItemBase : DirItemBase
       public Dictionary<string, object> serialize(Serializer x)
          {
          Dictionary<string, object> d = new Dictionary<string, object>();
+         d[FilePath.TYPE_KEY] = TYPE;
          d["archive"] = archive.serialize(x);
          d["entry"]   = entry;
          return d;
