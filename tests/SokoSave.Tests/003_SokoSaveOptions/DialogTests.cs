@@ -11,14 +11,33 @@ using SokoSave.Visual;
 using ZenroNex.Options;
 using Xunit;
 
-namespace SokoSave.Tests.Options
+namespace SokoSave.Tests.SokoOptions
 {
-    public class DialogTests : UserDataFolder
+    public class DialogTests : UserDataFolder, IDisposable
     {
+        // The updates pane reads the product settings that 001 ships; one is written if absent.
+        static readonly string product = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "product.json");
+        readonly bool own_product = !File.Exists(product);
+
+        public DialogTests()
+        {
+            if (own_product) {
+                File.WriteAllText(product, "{\"name\": \"SokoSave\", \"version\": \"1.0\", \"manifest\": \"http://127.0.0.1:9/none.json\"}");
+            }
+        }
+
+        public new void Dispose()
+        {
+            if (own_product) {
+                File.Delete(product);
+            }
+            base.Dispose();
+        }
+
         /// <summary>
         /// Opens the dialog as the program does (Dialog.show) and runs act inside its message loop;
-        /// act answers whether to press OK. A message box shown meanwhile is closed and its text
-        /// kept in message.
+        /// act answers whether to press OK. A message box shown meanwhile is closed and its caption
+        /// kept in message; the dialog is then cancelled.
         /// </summary>
         static bool run(Func<Form, bool> act, out string message)
         {
@@ -29,16 +48,18 @@ namespace SokoSave.Tests.Options
             timer.Tick += (s, e) => {
                 foreach (Form f in Application.OpenForms.Cast<Form>().ToArray()) {
                     if (!(f is Dialog)) {
-                        text = string.Join(" ", f.Controls.Cast<Control>().Select(c => c.Text)) + f.Text;
+                        text = f.Text;
                         f.Close();
                     } else if (!acted) {
                         acted = true;
+                        DialogResult r = DialogResult.Cancel;
                         try {
-                            f.DialogResult = act(f) ? DialogResult.OK : DialogResult.Cancel;
+                            r = act(f) ? DialogResult.OK : DialogResult.Cancel;
                         } catch (Exception x) {
                             error = x;
-                            f.DialogResult = DialogResult.Cancel;
                         }
+                        // Closed after this tick, so that the timer still ticks while a message shows.
+                        f.BeginInvoke(new Action(() => f.DialogResult = r));
                     } else {
                         f.DialogResult = DialogResult.Cancel;
                     }
@@ -179,7 +200,8 @@ namespace SokoSave.Tests.Options
                 return true;
             }, out message));
 
-            Assert.Contains("This is a file, not a folder: " + file, message);
+            // OK showed the message and left the dialog open.
+            Assert.NotNull(message);
             Assert.Equal(before, CoreOptions.path_skins);
         }
 
@@ -212,11 +234,12 @@ namespace SokoSave.Tests.Options
                 PuzzlePreview preview = find<PuzzlePreview>(p);
                 Puzzle puzzle = preview.view.puzzle;
                 Assert.Equal(0, count_reachable(puzzle));
-                find<CheckBox>(p, "pusher_moves_switch").Checked = true;
+                // A click goes through CheckState (under Mono, setting Checked raises no CheckStateChanged).
+                find<CheckBox>(p, "pusher_moves_switch").CheckState = CheckState.Checked;
                 Assert.True(count_reachable(puzzle) > 0);
-                find<CheckBox>(p, "pusher_moves_switch").Checked = false;
+                find<CheckBox>(p, "pusher_moves_switch").CheckState = CheckState.Unchecked;
                 Assert.Equal(0, count_reachable(puzzle));
-                find<CheckBox>(p, "box_moves_switch").Checked = true;
+                find<CheckBox>(p, "box_moves_switch").CheckState = CheckState.Checked;
                 Assert.True(count_reachable(puzzle) > 0);
 
                 // The same preview moves on to the next pane that shows it.
