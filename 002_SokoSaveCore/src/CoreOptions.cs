@@ -253,7 +253,7 @@ namespace SokoSave.Core
         }
 
         /// <summary>
-        /// The path types of FilePath and PuzzleLoader.PuzzlePath; others give null.
+        /// The path types of FilePath, PuzzleLoader.PuzzlePath and zip members; others give null.
         /// </summary>
         private static VirtualPath restore_path(JSON_Object o)
         {
@@ -264,6 +264,8 @@ namespace SokoSave.Core
                 return new FilePath(path_expander.expand(((JSON_String)d[FilePath.PATH_KEY]).get_string()));
             if (type == PuzzleLoader.PuzzlePath.TYPE)
                 return new PuzzleLoader.PuzzlePath(restore_path((JSON_Object)d["archive"]), ((JSON_Number)d["number"]).get_int());
+            if (type == ZenroNex.Browser.ZipDirItemBase.EntryPath.TYPE)
+                return new ZenroNex.Browser.ZipDirItemBase.EntryPath(restore_path((JSON_Object)d["archive"]), ((JSON_String)d["entry"]).get_string());
             return null;
         }
 

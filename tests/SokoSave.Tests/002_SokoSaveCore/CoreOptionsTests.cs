@@ -28,6 +28,9 @@ namespace SokoSave.Tests.Core
             VirtualPath p = CoreOptions.path_get("game.active_puzzle_path", null);
             Assert.Equal(archive + Path.DirectorySeparatorChar + "3", p.full_name);
             Assert.Null(CoreOptions.path_get("absent", null));
+            CoreOptions.path_set("visual.skin", new ZenroNex.Browser.ZipDirItemBase.EntryPath(new FilePath(archive + ".zip"), "skins/a.png"));
+            reload_preferences();
+            Assert.Equal(archive + ".zip/skins/a.png", CoreOptions.path_get("visual.skin", null).full_name);
             Assert.Equal(archive, CoreOptions.path_get("absent", "{\"type\": \"file\", \"path\": \"%program%/Puzzles/set.txt\"}").full_name.Replace('/', Path.DirectorySeparatorChar));
         }
 
