@@ -13,27 +13,8 @@ using Xunit;
 
 namespace SokoSave.Tests.SokoOptions
 {
-    public class DialogTests : UserDataFolder, IDisposable
+    public class DialogTests : UserDataFolder
     {
-        // The updates pane reads the product settings that 001 ships; one is written if absent.
-        static readonly string product = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "product.json");
-        readonly bool own_product = !File.Exists(product);
-
-        public DialogTests()
-        {
-            if (own_product) {
-                File.WriteAllText(product, "{\"name\": \"SokoSave\", \"version\": \"1.0\", \"manifest\": \"http://127.0.0.1:9/none.json\"}");
-            }
-        }
-
-        public new void Dispose()
-        {
-            if (own_product) {
-                File.Delete(product);
-            }
-            base.Dispose();
-        }
-
         /// <summary>
         /// Opens the dialog as the program does (Dialog.show) and runs act inside its message loop;
         /// act answers whether to press OK. A message box shown meanwhile is closed and its caption
