@@ -170,6 +170,36 @@ namespace SokoSave.Tests.Mobile
 
 namespace SokoSave.Tests.Mobile
 {
+    public class AboutDialogTests
+    {
+        [Fact]
+        public void about_shows_the_product_and_its_update_check_reports_a_failure()
+        {
+            using(UserDataFolder user = new UserDataFolder())
+            {
+                // Nothing serves the manifest address of product.json here, so the check fails.
+                CoreOptions.product_update_check_auto = true;
+                using(AboutDialog about = new AboutDialog())
+                {
+                    ZenroNex.Visual.ProductUpdatePanel.Result result = ZenroNex.Visual.ProductUpdatePanel.Result.ABORTED;
+                    AboutView view = (AboutView)about.GetType().GetField("about_control", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(about);
+                    view.product_update_panel.product_checked += delegate(ZenroNex.Visual.ProductUpdatePanel p, ZenroNex.Visual.ProductUpdatePanel.ProductCheckedArgs e) { result = e.result; };
+                    about.Show();
+                    for(DateTime end = DateTime.Now.AddSeconds(20); result == ZenroNex.Visual.ProductUpdatePanel.Result.ABORTED && DateTime.Now < end; )
+                        Application.DoEvents();
+                    Assert.Equal("About SokoSave", about.Text);
+                    Assert.Equal(ZenroNex.Visual.ProductUpdatePanel.Result.FAILED, result);
+                    Assert.NotNull(view.product_update_panel.failure_reason);
+                    Control.ControlCollection labels = view.Controls[0].Controls;
+                    Assert.Equal("SokoSave", labels["app_name_label"].Text);
+                    Assert.Equal("by the SokoSave authors", labels["author_label"].Text);
+                    Assert.Equal("\u00A9 2009 the SokoSave authors", labels["copyright_label"].Text);
+                    about.Close();
+                }
+            }
+        }
+    }
+
     public class UpgradeTests
     {
         [Fact]
