@@ -145,11 +145,11 @@ namespace ZenroNex.Visual {
       Point[] vertices=points.vertices.ToArray();
       int fill_color=highlighted?FILL_DARK_COLOR:FILL_COLOR;
 
-      using (Brush fill=new SolidBrush(Color.FromArgb(fill_color))) {
+      using (Brush fill=new SolidBrush(Color.FromArgb(255,Color.FromArgb(fill_color)))) {
         g.FillPolygon(fill,vertices);
       }
 
-      using (Pen line=new Pen(Color.FromArgb(BORDER_COLOR))) {
+      using (Pen line=new Pen(Color.FromArgb(255,Color.FromArgb(BORDER_COLOR)))) {
         g.DrawPolygon(line,vertices);
       }
 
