@@ -111,8 +111,7 @@ namespace SokoSave.Core
     /// </summary>
     public class Puzzle
     {
-        private const CellMask ANIMATION_MASK = ~(CellMask.ANIMATION_BASE - 1);
-        private const CellMask PIECE_STATE    = CellMask.SELECTED | CellMask.DIRECTION_MASK | ANIMATION_MASK;
+        private const CellMask PIECE_STATE = CellMask.SELECTED | CellMask.DIRECTION_MASK | CellMask.ANIMATION_MASK;
 
         private PuzzleSource _source;
         private CellMask[,] _grid;
@@ -330,18 +329,18 @@ namespace SokoSave.Core
 
         public void animation_start(Coord c)
         {
-            _grid[c.y, c.x] &= ~ANIMATION_MASK;
+            _grid[c.y, c.x] &= ~CellMask.ANIMATION_MASK;
         }
 
         public void animation_step(Coord c, int max_frames)
         {
-            uint frame = ((uint) (_grid[c.y, c.x] & ANIMATION_MASK) / (uint) CellMask.ANIMATION_BASE + 1) % (uint) max_frames;
-            _grid[c.y, c.x] = (_grid[c.y, c.x] & ~ANIMATION_MASK) | (CellMask) (frame * (uint) CellMask.ANIMATION_BASE);
+            uint frame = ((uint) (_grid[c.y, c.x] & CellMask.ANIMATION_MASK) / (uint) CellMask.ANIMATION_BASE + 1) % (uint) max_frames;
+            _grid[c.y, c.x] = (_grid[c.y, c.x] & ~CellMask.ANIMATION_MASK) | (CellMask) (frame * (uint) CellMask.ANIMATION_BASE);
         }
 
         public void animation_stop(Coord c)
         {
-            _grid[c.y, c.x] &= ~ANIMATION_MASK;
+            _grid[c.y, c.x] &= ~CellMask.ANIMATION_MASK;
         }
 
         // }}}
