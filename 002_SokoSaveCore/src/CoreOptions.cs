@@ -184,9 +184,9 @@ namespace SokoSave.Core
         /// <summary>
         /// The factory folders ship next to the program.
         /// </summary>
-        public static string path_puzzles_factory { get { return Path.Combine(path_program, "Puzzles"); } }
-        public static string path_backgrounds_factory { get { return Path.Combine(path_program, "Backgrounds"); } }
-        public static string path_skins_factory { get { return Path.Combine(path_program, "Skins"); } }
+        public static string path_puzzles_factory { get { return Path.Combine(PathUtil.system_folder, "Puzzles"); } }
+        public static string path_backgrounds_factory { get { return Path.Combine(PathUtil.system_folder, "Backgrounds"); } }
+        public static string path_skins_factory { get { return Path.Combine(PathUtil.system_folder, "Skins"); } }
 
         /// <summary>
         /// Localized names of the user folders.
@@ -194,8 +194,6 @@ namespace SokoSave.Core
         public static string basename_puzzles { get { return res["basename.puzzles"]; } }
         public static string basename_backgrounds { get { return res["basename.backgrounds"]; } }
         public static string basename_skins { get { return res["basename.skins"]; } }
-
-        private static string path_program { get { return AppDomain.CurrentDomain.BaseDirectory; } }
 
         private static string path_sokouser_default { get { return Path.Combine("%documents%", "SokoSave"); } }
 
@@ -211,7 +209,7 @@ namespace SokoSave.Core
                 if (_path_expander == null)
                 {
                     PathExpander x = new PathExpander();
-                    x.add("program", delegate { return path_program; });
+                    x.add("program", delegate { return PathUtil.system_folder; });
                     x.add("documents", delegate { return Environment.GetFolderPath(Environment.SpecialFolder.Personal); });
                     _path_expander = x;
                 }
