@@ -202,7 +202,7 @@ namespace SokoSave.Options
 
         public void activate( Context c )
         {
-            // Checks only once per dialog after a check that did not end in ERROR, so revisiting
+            // Checks only once per dialog after a check that did not end in FAILED, so revisiting
             // the page does not repeat a successful check.
             if( !checked_version && CoreOptions.product_update_check_auto )
             {
@@ -219,7 +219,7 @@ namespace SokoSave.Options
         private void product_checked( ProductUpdatePanel sender,
                                       ProductUpdatePanel.ProductCheckedArgs e )
         {
-            // An ERROR result leaves the flag false so the next activation tries again.
+            // A FAILED result leaves the flag false so the next activation tries again.
             checked_version = e.result != ProductUpdatePanel.Result.FAILED;
         }
 

@@ -44,7 +44,7 @@ public class AboutDialog : ZenroNex.Visual.MobileForm
     private void product_checked(ZenroNex.Visual.ProductUpdatePanel sender,
                                  ZenroNex.Visual.ProductUpdatePanel.ProductCheckedArgs e)
     {
-        // Any result other than Available clears the flag, so a later failed or negative check
+        // Any result other than OUTDATED clears the flag, so a later failed or negative check
         // reverts the menu to the website item.
         newer_available = (e.result == ZenroNex.Visual.ProductUpdatePanel.Result.OUTDATED);
         // The menu is rebuilt only when a newer release turns up; a negative result leaves the

@@ -936,7 +936,7 @@ namespace SokoSave.Mobile
 				Puzzle p = new Puzzle(src);
 				game = new Game(p);
 
-				// A saved snapshot is only looked for when the cache marks the puzzle as not NEW.
+				// A saved snapshot is only looked for when the cache marks the puzzle as not NONE.
 				if(puzzle_item_cache.get_puzzle_disposition(src.path) != PuzzleDisposition.NONE)
 				{
 					restore_snapshot();
