@@ -157,12 +157,18 @@ namespace SokoSave.Core
         }
 
         /// <summary>
-        /// True when path is prefix itself or lies below it.
+        /// True when path is prefix itself or lies below it: a separator parts the two.
         /// </summary>
         private static bool has_prefix(string path, string prefix)
         {
             return path.StartsWith(prefix, StringComparison.Ordinal)
-                && (path.Length == prefix.Length || prefix.Length == 0 || !Char.IsLetterOrDigit(path[prefix.Length]));
+                && (path.Length == prefix.Length || prefix.Length == 0
+                    || is_separator(path[prefix.Length]) || is_separator(prefix[prefix.Length - 1]));
+        }
+
+        private static bool is_separator(char c)
+        {
+            return c == '/' || c == '\\';
         }
 
         private void read()

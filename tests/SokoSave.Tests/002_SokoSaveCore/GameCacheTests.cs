@@ -73,14 +73,14 @@ namespace SokoSave.Tests.Core
             string old_dir = Path.Combine(folder, "Puzzles"), new_dir = Path.Combine(folder, "Rätsel");
             GameCache c = new GameCache();
             c.save_snapshot(snapshot("u", false), Path.Combine(old_dir, "a.xsb"));
-            c.save_snapshot(snapshot("r", false), Path.Combine(folder, "Puzzles2", "b.xsb"));
+            c.save_snapshot(snapshot("r", false), Path.Combine(folder, "Puzzles-2", "b.xsb"));
 
             new GameCache().rename_path(old_dir, new_dir);
 
             GameCache r = new GameCache();
             Assert.Null(r.get_snapshots(Path.Combine(old_dir, "a.xsb")));
             Assert.Equal("u", r.get_snapshots(Path.Combine(new_dir, "a.xsb"))[0].history);
-            Assert.NotNull(r.get_snapshots(Path.Combine(folder, "Puzzles2", "b.xsb")));
+            Assert.NotNull(r.get_snapshots(Path.Combine(folder, "Puzzles-2", "b.xsb")));
         }
     }
 }
