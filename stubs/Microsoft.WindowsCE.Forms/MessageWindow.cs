@@ -6,25 +6,13 @@ namespace Microsoft.WindowsCE.Forms
 {
     public struct Message
     {
-        public IntPtr HWnd;
         public int Msg;
         public IntPtr WParam;
-        public IntPtr LParam;
-        public IntPtr Result;
     }
 
-    public class MessageWindow : IDisposable
+    public class MessageWindow
     {
-        public IntPtr Hwnd
-        {
-            get { return IntPtr.Zero; }
-        }
-
         protected virtual void WndProc(ref Message m)
-        {
-        }
-
-        public void Dispose()
         {
         }
     }
