@@ -11,9 +11,7 @@ namespace ZenroNex.Visual {
   /// </summary>
   public class ImageUtil {
     public static Image load_image(FileInfo file) {
-      using (Stream s=file.OpenRead()) {
-        return load_image(s);
-      }
+      return load_image(new FilePath(file));
     }
 
     public static Image load_image(VirtualPath path) {
