@@ -46,7 +46,8 @@ public class PlaybackControls: UserControl {
 	public int preferred_height { get { return 2*Device.Dpi.scale_lores_metric(ROW_HEIGHT); } }
 
 	/// <summary>
-	/// Shows position pos of max on the track, raising no action.
+	/// Shows position pos of max on the track, raising no action, and enables the buttons
+	/// as the Game menu enables its items: undo and replay before pos, redo after it.
 	/// </summary>
 	public void set_metrics(int pos, int max) {
 		if(pos > track.maximum) {
@@ -55,6 +56,11 @@ public class PlaybackControls: UserControl {
 		} else {
 			track.value = pos;
 			track.maximum = max;
+		}
+		for(int i = 0; i < buttons.Length; ++i) {
+			PlaybackAction a = ACTIONS[i];
+			bool is_redo = (a == PlaybackAction.REDO || a == PlaybackAction.REDO_SMART || a == PlaybackAction.REDO_ALL);
+			buttons[i].Enabled = (is_redo ? pos < max : pos > 0);
 		}
 	}
 
