@@ -5,17 +5,11 @@ using SokoSave.Core;
 
 namespace SokoSave.PuzzleBrowser {
 /// <summary>
-/// Turns files into collection or single-puzzle items, keeping one directory's dispositions cached.
+/// Turns files into collection or single-puzzle items, with the dispositions the game cache holds.
 /// </summary>
 public class PuzzlePathClassifier: PathClassifier {
-    // Data.
-    private string dispositions_cache_path;
-    private System.Collections.Generic.Dictionary<string, PuzzleDisposition>
-        dispositions;
     // Construct.
     public PuzzlePathClassifier() {
-        dispositions_cache_path = null;
-        dispositions = null;
     }
     // Classification.
     public Item classify(RewindStream s, VirtualPath path, Context c) {
@@ -47,14 +41,12 @@ public class PuzzlePathClassifier: PathClassifier {
         VirtualPath path, Context context) {
         string name = path.full_name;
         string dir = Path.GetDirectoryName(name);
-        // Dispositions are reloaded only when the directory changes, so listing one folder costs a
-        // single cache query.
-        if (!System.String.Equals(dir, dispositions_cache_path)) {
-            GameCache c = context.lookup(
-                ContextTag.GAME_CACHE, (GameCache)null);
+        // Dispositions are read for each file, so items built again after a purge or refresh
+        // take what the game cache holds then.
+        GameCache c = context.lookup(
+            ContextTag.GAME_CACHE, (GameCache)null);
+        System.Collections.Generic.Dictionary<string, PuzzleDisposition>
             dispositions = c.get_dispositions(dir);
-            dispositions_cache_path = dir;
-        }
         PuzzleDisposition disposition;
         // Puzzles missing from the cache count as untouched.
         if (dispositions == null ||

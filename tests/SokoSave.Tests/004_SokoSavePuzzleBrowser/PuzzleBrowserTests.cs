@@ -60,6 +60,16 @@ namespace SokoSave.Tests.PuzzleBrowser
             Assert.Equal(PuzzleItemCache.SiblingState.FOUND_UNSOLVED, cache.check_siblings(p3, false));
             Assert.Equal(PuzzleItemCache.SiblingState.NOT_FOUND, cache.check_siblings(p1, false));
 
+            // Items built again after a purge take the dispositions the game cache holds then.
+            VirtualPath two = new FilePath(Path.Combine(dir, "two.xsb"));
+            File.WriteAllText(two.full_name, "Title: Two\n" + BOARD);
+            games.save_snapshot(snapshot(false), two.full_name);
+            cache.purge();
+            Assert.Equal(PuzzleDisposition.TOUCHED, cache.get_puzzle_disposition(two));
+            games.save_snapshot(snapshot(true), two.full_name);
+            cache.purge();
+            Assert.Equal(PuzzleDisposition.SOLVED, cache.get_puzzle_disposition(two));
+
             // A disposition set on the cache is seen at once; another user folder drops the items,
             // which are read again from the game cache.
             cache.set_puzzle_disposition(p1, PuzzleDisposition.SOLVED);
