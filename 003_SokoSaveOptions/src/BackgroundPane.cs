@@ -43,7 +43,7 @@ namespace SokoSave.Options
 
     private static readonly Color        BROWSER_BACK_COLOR    = SystemColors.Window;
 
-    private static readonly string       FALLBACK_COLOR        = "white";
+    private static readonly string       FALLBACK_COLOR        = "White";
     private static readonly NamedColor   fallback_color        = NamedColor.find(FALLBACK_COLOR);
 
     private BrowserView                  browser_view;

@@ -128,6 +128,47 @@ namespace SokoSave.Tests.Mobile
         }
 
         [Fact]
+        public void playback_toolbar_enables_its_buttons_as_the_history_allows()
+        {
+            // The saved active puzzle is gone, so no puzzle is open.
+            Preferences.user.set_string("game.active_puzzle_path", "{\"type\": \"file\", \"path\": \"%program%/Puzzles/Gone.xsb\"}");
+            open();
+            Assert.Null(game);
+            foreach(Control b in playback_controls)
+                if(b is Button)
+                    ((Button)b).PerformClick();
+            close();
+            Preferences.user.set_string("game.active_puzzle_path", "{\"type\": \"file\", \"path\": \"%program%/Puzzles/FirstSteps.xsb\"}");
+            start_game(Keys.Up);
+            foreach(Control b in playback_controls)
+                if(b is Button)
+                    Assert.Equal(b.Text != ">" && b.Text != ">>" && b.Text != ">|", b.Enabled);
+        }
+
+        Control.ControlCollection playback_controls
+        {
+            get { return ((PlaybackToolbar)member(form, "playback_toolbar")).playback_controls.Controls; }
+        }
+
+        [Fact]
+        public void an_unreadable_background_picture_leaves_the_stored_colour()
+        {
+            string bad = Path.Combine(user.folder, "bad.png");
+            File.WriteAllText(bad, "no picture");
+            VisualOptions.puzzle_background_color = ZenroNex.Visual.NamedColor.find("Navy");
+            VisualOptions.puzzle_background_image = new FilePath(bad);
+            try
+            {
+                open();
+                Assert.Equal(Color.Navy.ToArgb(), view.BackColor.ToArgb());
+            }
+            finally
+            {
+                VisualOptions.puzzle_background_image = null;
+            }
+        }
+
+        [Fact]
         public void solving_marks_the_puzzle_solved()
         {
             start_game(Keys.Right, Keys.Right);

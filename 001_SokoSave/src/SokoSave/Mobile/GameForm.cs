@@ -340,7 +340,17 @@ namespace SokoSave.Mobile
 
 			setup_animation();
 			setup_accessory_states();
-			setup_puzzle_background();
+
+			try
+			{
+				setup_puzzle_background();
+			}
+			catch(Exception x)
+			{
+				// No dialog can be answered while the form loads: the error is logged and the
+				// background keeps its colour.
+				Logger.report(x);
+			}
 
 			set_navigation_mode(SokoSave.Core.CoreOptions.navigation_mode);
 
@@ -1898,12 +1908,13 @@ namespace SokoSave.Mobile
 
 				setup_animation();
 				setup_accessory_states();
-				setup_puzzle_background();
+				invoke_protect(delegate { setup_puzzle_background(); });
 
-				// The skin is reloaded only when its path changed.
+				// The skin is reloaded only when its path changed; one that fails to load leaves
+				// the skin in use.
 				if(prev_skin != VisualOptions.skin)
 				{
-					register_skin(VisualOptions.skin);
+					invoke_protect(delegate { register_skin(VisualOptions.skin); });
 				}
 
 				if(game != null)
