@@ -12,7 +12,12 @@ namespace ZenroNex.Core {
 			if (uri.IndexOf(':') < 0 && uri.IndexOf('@') > 0) {
 				uri = MAILTO + uri;
 			}
-			Process.Start(new ProcessStartInfo(uri) { UseShellExecute = true });
+			if (Environment.OSVersion.Platform == PlatformID.Unix) {
+				// Off Windows the shell can't take an address, so the desktop opener does.
+				Process.Start("xdg-open", "\"" + uri + "\"");
+			} else {
+				Process.Start(new ProcessStartInfo(uri) { UseShellExecute = true });
+			}
 		}
 
 		/// <summary>

@@ -287,11 +287,13 @@ namespace ZenroNex.Visual {
     }
 
     public void abort() {
-      if (thread!=null) {
+      // The worker clears thread as it ends, so it is held in a local for Abort and Join.
+      Thread t=thread;
+      if (t!=null) {
         // Abort is followed by Join so the worker has ended before the labels are reset and
         // ABORTED is raised.
-        thread.Abort();
-        thread.Join();
+        t.Abort();
+        t.Join();
         thread=null;
 
         status_label.Text=String.Format(res["status.newest"],res["versionunknown"]);
