@@ -59,9 +59,14 @@ namespace SokoSave.Options {
       Dock = DockStyle.Fill;
       // The puzzle comes from an embedded archive; it is null if the archive holds no puzzle.
       view.puzzle = load_preview_puzzle();
-      view.set_background(
-        VisualOptions.puzzle_background_image,
-        VisualOptions.puzzle_background_color.color);
+      // A stored picture that fails to load is logged, and the preview keeps the colour.
+      try {
+        view.set_background(
+          VisualOptions.puzzle_background_image,
+          VisualOptions.puzzle_background_color.color);
+      } catch(Exception e) {
+        Logger.report(e);
+      }
 
       // The watermark is always added and has no visibility switch.
       watermark_overlay = create_watermark_overlay(res["watermark"]);

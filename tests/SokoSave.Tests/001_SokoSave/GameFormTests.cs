@@ -161,6 +161,8 @@ namespace SokoSave.Tests.Mobile
             {
                 open();
                 Assert.Equal(Color.Navy.ToArgb(), view.BackColor.ToArgb());
+                // The options dialog's preview opens on the same settings.
+                new SokoSave.Options.PuzzlePreview().Dispose();
             }
             finally
             {
