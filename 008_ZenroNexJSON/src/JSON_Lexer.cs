@@ -490,10 +490,8 @@ namespace ZenroNex.JSON {
 				}
 
 				// Single-character tokens put nothing in the lexeme, so the character is consumed
-				// here; scanned tokens have already consumed theirs.
-				if (this.lexeme.Length == 0) {
-					// An empty string literal also lands here and would read the following
-					// character.
+				// here; scanned tokens have already consumed theirs, an empty string literal too.
+				if (this.lexeme.Length == 0 && token != Token.STRING) {
 					this.lexeme.Append ((char)this.read_char ());
 				}
 			}

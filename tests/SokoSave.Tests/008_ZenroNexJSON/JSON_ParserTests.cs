@@ -32,6 +32,14 @@ namespace SokoSave.Tests.JSON
         }
 
         [Fact]
+        public void empty_string_leaves_the_next_token_in_place()
+        {
+            Hashtable native = (Hashtable)parse("{\"a\": \"\", \"b\": [\"\"]}", true).to_native();
+            Assert.Equal("", native["a"]);
+            Assert.Equal(new object[] { "" }, (object[])native["b"]);
+        }
+
+        [Fact]
         public void lenient_mode_takes_comments_trailing_commas_bare_keys_joined_strings_and_plus()
         {
             string text = "// skin\n{ tiles: [ +1, 2, ], \"title\": \"Soko\" \"Save\", }";
