@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace ZenroNex.JSON {
 	/// <summary>
@@ -64,19 +65,19 @@ namespace ZenroNex.JSON {
 		/// Initializes a JSON number with the specified value.
 		/// </summary>
 		/// <param name="x">Initial value for the number.</param>
-		public JSON_Number (float x) : this (x.ToString ()) { }
+		public JSON_Number (float x) : this (x.ToString (CultureInfo.InvariantCulture)) { }
 
 		/// <summary>
 		/// Initializes a JSON number with the specified value.
 		/// </summary>
 		/// <param name="x">Initial value for the number.</param>
-		public JSON_Number (double x) : this (x.ToString ()) { }
+		public JSON_Number (double x) : this (x.ToString (CultureInfo.InvariantCulture)) { }
 
 		/// <summary>
 		/// Initializes a JSON number with the specified value.
 		/// </summary>
 		/// <param name="x">Initial value for the number.</param>
-		public JSON_Number (decimal x) : this (x.ToString ()) { }
+		public JSON_Number (decimal x) : this (x.ToString (CultureInfo.InvariantCulture)) { }
 
 		/// <summary>
 		/// Initializes a JSON number with the specified value.
@@ -187,9 +188,7 @@ namespace ZenroNex.JSON {
 		public double get_double ()
 		{
 			try {
-				// Parsing uses the current culture, so a locale with a comma decimal separator can
-				// reject "1.5" and return 0.
-				return double.Parse (this.value);
+				return double.Parse (this.value, NumberStyles.Float, CultureInfo.InvariantCulture);
 			} catch (Exception) {
 				return 0;
 			}
@@ -201,7 +200,7 @@ namespace ZenroNex.JSON {
 		public decimal get_decimal ()
 		{
 			try {
-				return decimal.Parse (this.value);
+				return decimal.Parse (this.value, NumberStyles.Float, CultureInfo.InvariantCulture);
 			} catch (Exception) {
 				return new decimal (0);
 			}

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace ZenroNex.JSON {
 	/// <summary>
@@ -30,8 +31,8 @@ namespace ZenroNex.JSON {
 		public static bool parse (string s, out double n)
 		{
 			try {
-				// Culture-dependent parse, matching what JSON_Number uses.
-				n = double.Parse (s);
+				// Invariant-culture parse, matching what JSON_Number uses.
+				n = double.Parse (s, NumberStyles.Float, CultureInfo.InvariantCulture);
 				return true;
 			} catch (Exception) {
 				n = 0;
@@ -42,7 +43,7 @@ namespace ZenroNex.JSON {
 		public static bool parse (string s, out decimal n)
 		{
 			try {
-				n = decimal.Parse (s);
+				n = decimal.Parse (s, NumberStyles.Float, CultureInfo.InvariantCulture);
 				return true;
 			} catch (Exception) {
 				n = new decimal (0);

@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.Globalization;
+using System.Threading;
 using Xunit;
 using ZenroNex.JSON;
 
@@ -99,6 +101,24 @@ namespace SokoSave.Tests.JSON
         public void get_int_truncates_at_fraction_or_exponent(string text, int expected)
         {
             Assert.Equal(expected, new JSON_Number(text).get_int());
+        }
+
+        [Fact]
+        public void numbers_keep_the_decimal_point_under_a_comma_culture()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal("1.5", new JSON_Number(1.5).ToString());
+                Assert.Equal(1.5, new JSON_Number("1.5").get_double());
+                Assert.Equal(1.5m, new JSON_Number("1.5").get_decimal());
+                Assert.Equal(new object[] { 1.5f }, (object[])parse("[1.5]", true).to_native());
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
