@@ -151,10 +151,10 @@ namespace ZenroNex.JSON {
 		/// </summary>
 		public long get_long ()
 		{
-			// The fraction and exponent are cut off first, so "12.9" gives 12 and "1e3" gives 1,
-			// not 1000.
+			// The fraction is cut off after the exponent is applied, so "12.9" gives 12 and "1e3"
+			// gives 1000.
 			try {
-				return long.Parse (truncate (this.value));
+				return (long) this.get_decimal ();
 			} catch (Exception) {
 				// Any parse failure, including overflow or an empty string, yields zero rather
 				// than an error.
@@ -168,7 +168,7 @@ namespace ZenroNex.JSON {
 		public ulong get_ulong ()
 		{
 			try {
-				return ulong.Parse (truncate (this.value));
+				return (ulong) this.get_decimal ();
 			} catch (Exception) {
 				return 0;
 			}

@@ -95,10 +95,10 @@ namespace SokoSave.Tests.JSON
 
         [Theory]
         [InlineData("12.75", 12)]
-        [InlineData("3e2", 3)]
+        [InlineData("3e2", 300)]
         [InlineData("-7", -7)]
         [InlineData("x", 0)]
-        public void get_int_truncates_at_fraction_or_exponent(string text, int expected)
+        public void get_int_applies_the_exponent_and_truncates_the_fraction(string text, int expected)
         {
             Assert.Equal(expected, new JSON_Number(text).get_int());
         }
