@@ -284,9 +284,9 @@ namespace ZenroNex.JSON {
 					double d;
 					if (JSON_Util.parse (this.value, out d))
 					{
-						// Any finite double within float range is narrowed, so precision can be
-						// lost: 0.1 becomes float 0.1f.
-						if (float.MinValue <= d && d <= float.MaxValue)
+						// Narrowed only when float holds the same value: 3.5 becomes float, 0.1
+						// stays double.
+						if (float.MinValue <= d && d <= float.MaxValue && (float)d == d)
 							n = (float)d;
 						else
 							n = d;

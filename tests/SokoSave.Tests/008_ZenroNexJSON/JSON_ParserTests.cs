@@ -20,11 +20,11 @@ namespace SokoSave.Tests.JSON
         [Fact]
         public void strict_parse_gives_typed_values_and_native_tree()
         {
-            JSON_Object o = (JSON_Object)parse("{\"name\": \"a\\tb\\u0041\", \"n\": [1, -2, 3.5, 40000], \"ok\": true, \"none\": null}", true);
+            JSON_Object o = (JSON_Object)parse("{\"name\": \"a\\tb\\u0041\", \"n\": [1, -2, 3.5, 40000, 0.1], \"ok\": true, \"none\": null}", true);
             Hashtable native = (Hashtable)o.to_native();
             Assert.Equal("a\tbA", native["name"]);
             object[] n = (object[])native["n"];
-            Assert.Equal(new object[] { (byte)1, (sbyte)-2, 3.5f, (ushort)40000 }, n);
+            Assert.Equal(new object[] { (byte)1, (sbyte)-2, 3.5f, (ushort)40000, 0.1 }, n);
             Assert.Equal(true, native["ok"]);
             Assert.Null(native["none"]);
             Assert.False(native.ContainsKey("Name"));
