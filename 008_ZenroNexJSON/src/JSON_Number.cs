@@ -267,11 +267,11 @@ namespace ZenroNex.JSON {
 							n = (short)u;
 						else if (u <= ushort.MaxValue)
 							n = (ushort)u;
-						else if (u < int.MaxValue)
+						else if (u <= int.MaxValue)
 							n = (int)u;
-						else if (u < uint.MaxValue)
+						else if (u <= uint.MaxValue)
 							n = (uint)u;
-						else if (u < long.MaxValue)
+						else if (u <= long.MaxValue)
 							n = (long)u;
 						else
 							n = u;
