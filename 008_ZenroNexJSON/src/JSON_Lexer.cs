@@ -308,7 +308,6 @@ namespace ZenroNex.JSON {
 				// "abcd".
 				this.read_char (); // skip opening quote
 
-				// An unterminated string ends silently at end of input instead of failing.
 				while ((next = this.peek_char ()) != -1)
 				{
 					char c = (char) this.read_char ();
@@ -320,6 +319,10 @@ namespace ZenroNex.JSON {
 					} else {
 						this.lexeme.Append (c);
 					}
+				}
+				if (next == -1)
+				{
+					throw this.error ("Unexpected end-of-input in string literal");
 				}
 
 				// Strict mode reads exactly one literal and never joins.
@@ -597,8 +600,7 @@ namespace ZenroNex.JSON {
 		/// <returns>Exception containing message about problem being generated</returns>
 		public LexerException error (string msg)
 		{
-			// Throws directly, so callers' "throw this.error(...)" never reaches its own throw.
-			throw new LexerException (msg, this.line_number, this.column, this.input_source);
+			return new LexerException (msg, this.line_number, this.column, this.input_source);
 		}
 	}
 }
