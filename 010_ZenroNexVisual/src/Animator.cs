@@ -72,6 +72,14 @@ namespace ZenroNex.Visual {
       owner.Controls.Add(this);
     }
 
+    protected override void Dispose(bool disposing) {
+      if (disposing) {
+        timer.Dispose();
+      }
+
+      base.Dispose(disposing);
+    }
+
     private void set_interval(int x) {
       intervals.Clear();
       intervals.Add(x);
@@ -83,11 +91,13 @@ namespace ZenroNex.Visual {
     }
 
     public void run(int interval,Client c) {
+      stop();
       set_interval(interval);
       run(c);
     }
 
     public void run(IEnumerable<int> intervals,Client c) {
+      stop();
       set_intervals(intervals);
       run(c);
     }
@@ -106,17 +116,21 @@ namespace ZenroNex.Visual {
     }
 
     public void run(int interval,object context,Begin begin,Step step,End end) {
+      stop();
       set_interval(interval);
       run(context,begin,step,end);
     }
 
     public void run(IEnumerable<int> intervals,object context,
                     Begin begin,Step step,End end) {
+      stop();
       set_intervals(intervals);
       run(context,begin,step,end);
     }
 
     private void run(object context,Begin begin,Step step,End end) {
+      // The public run methods have already stopped a run still going, before setting the
+      // intervals, so its end has run and its context is disposed.
       this.context=context;
       phase=0;
       this.begin=begin;
@@ -132,6 +146,11 @@ namespace ZenroNex.Visual {
       if (state==State.STARTING) {
         if (begin!=null) {
           begin(context);
+        }
+
+        // begin may have stopped the animator, and then no step runs.
+        if (state!=State.STARTING) {
+          return;
         }
 
         state=State.RUNNING;

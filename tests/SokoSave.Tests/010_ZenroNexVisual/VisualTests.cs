@@ -30,6 +30,12 @@ namespace SokoSave.Tests.Visual
             }
         }
 
+        static void pump(int ms)
+        {
+            for (DateTime end = DateTime.Now.AddMilliseconds(ms); DateTime.Now < end; )
+                Application.DoEvents();
+        }
+
         [Fact]
         public void apply_resources_sets_properties_from_the_json_layout()
         {
@@ -93,6 +99,35 @@ namespace SokoSave.Tests.Visual
                     Device.orientation = Device.Orientation.PORTRAIT;
                     form.Close();
                 }
+            }
+        }
+
+        [Fact]
+        public void animator_steps_only_the_run_in_progress()
+        {
+            using (var form = new Form()) {
+                form.Show();
+                var animator = new Animator(form);
+                var ended = new List<object>();
+                int steps = 0;
+                // begin stops the run: no step follows.
+                animator.run(10, null, delegate { animator.stop(); }, delegate { steps++; return true; }, null);
+                pump(100);
+                Assert.False(animator.running);
+                Assert.Equal(0, steps);
+                // A second run ends the first.
+                animator.run(10, "first", null, delegate { return true; }, delegate(object o) { ended.Add(o); });
+                pump(100);
+                animator.run(10, "second", null, delegate { return false; }, delegate(object o) { ended.Add(o); });
+                pump(100);
+                Assert.Equal(new object[] { "first", "second" }, ended);
+                // Disposing the owner stops the steps.
+                animator.run(10, null, null, delegate { steps++; return true; }, null);
+                pump(100);
+                form.Dispose();
+                int last = steps;
+                pump(100);
+                Assert.Equal(last, steps);
             }
         }
 
