@@ -313,7 +313,7 @@ namespace ZenroNex.Visual
             // With the panel closed the background fills the client area, otherwise it takes the
             // visible desktop converted to form coordinates.
             Rectangle b = !sip.Enabled ? ClientRectangle :
-                background.RectangleToClient(sip.VisibleDesktop);
+                RectangleToClient(sip.VisibleDesktop);
             // Bounds are set only on a real change to avoid needless relayout.
             if (b != background.Bounds)
                 background.Bounds = b;

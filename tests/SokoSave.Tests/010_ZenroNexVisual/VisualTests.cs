@@ -28,6 +28,12 @@ namespace SokoSave.Tests.Visual
             {
                 return new MenuItem[] { new_menu_item("New"), new_menu_item("Open"), new_separator(), new_cancel_item() };
             }
+
+            // Mono marks no window active without a window manager.
+            public void activate()
+            {
+                OnActivated(EventArgs.Empty);
+            }
         }
 
         static void pump(int ms)
@@ -97,6 +103,26 @@ namespace SokoSave.Tests.Visual
                     Assert.Equal(Device.Orientation.PORTRAIT, form.orientation);
                 } finally {
                     Device.orientation = Device.Orientation.PORTRAIT;
+                    form.Close();
+                }
+            }
+        }
+
+        [Fact]
+        public void background_keeps_the_area_the_open_input_panel_leaves()
+        {
+            using (var form = new SampleForm { StartPosition = FormStartPosition.Manual, Location = new Point(30, 40) })
+            using (var panel = new SoftInputPanel()) {
+                form.sip_auto_disable = false;
+                form.Show();
+                Application.DoEvents();
+                try {
+                    panel.Enabled = true;
+                    form.activate();
+                    form.activate();
+                    Assert.Equal(form.RectangleToClient(panel.VisibleDesktop), form.background.Bounds);
+                } finally {
+                    panel.Enabled = false;
                     form.Close();
                 }
             }
