@@ -319,6 +319,12 @@ namespace ZenroNex.Visual {
         BeginInvoke(new CheckSucceeded(check_succeeded),new Object[] { pi });
       }
       catch (Exception e) {
+        // An abort may arrive wrapped in another exception; abort() resets the labels and raises
+        // ABORTED itself, so nothing is reported here.
+        if ((Thread.CurrentThread.ThreadState&ThreadState.AbortRequested)!=0) {
+          return;
+        }
+
         String reason=UriDownloader.describe(e);
 
         Logger.report(reason+"\r\n"+e.ToString());

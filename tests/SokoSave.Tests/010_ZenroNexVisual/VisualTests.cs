@@ -2,9 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 using ZenroNex.Core;
+using ZenroNex.JSON;
 using ZenroNex.Visual;
 
 namespace SokoSave.Tests.Visual
@@ -154,6 +158,33 @@ namespace SokoSave.Tests.Visual
                 int last = steps;
                 pump(100);
                 Assert.Equal(last, steps);
+            }
+        }
+
+        [Fact]
+        public void aborted_update_check_reports_only_aborted()
+        {
+            // The listener takes the connection and never answers, so the check runs until aborted.
+            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            FieldInfo local_detail = typeof(Product).GetField("_local_detail", BindingFlags.NonPublic | BindingFlags.Static);
+            local_detail.SetValue(null, new ProductDetail((JSON_Object)new JSON_Parser("{\"version\": \"400\", \"manifest\": \"http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/manifest.json\"}").parse()));
+            var results = new List<ProductUpdatePanel.Result>();
+            try {
+                using (var form = new Form()) {
+                    var panel = new ProductUpdatePanel();
+                    form.Controls.Add(panel);
+                    form.Show();
+                    panel.product_checked += (p, e) => results.Add(e.result);
+                    panel.check();
+                    pump(1000);
+                    panel.abort();
+                    pump(200);
+                    Assert.Equal(new[] { ProductUpdatePanel.Result.ABORTED }, results.ToArray());
+                }
+            } finally {
+                server.Stop();
+                local_detail.SetValue(null, null);
             }
         }
 
