@@ -65,8 +65,8 @@ namespace ZenroNex.Visual
 		protected override void OnMouseMove(MouseEventArgs e)
 		{
 			// Dragging outside the client area switches the label back to inactive_color while the
-			// button stays down.
-			this.mark_active(this.mouse_inside(e));
+			// button stays down; a move with no button down leaves it inactive.
+			this.mark_active(e.Button != MouseButtons.None && this.mouse_inside(e));
 			base.OnMouseMove(e);
 		}
 		protected override void OnMouseUp(MouseEventArgs e)

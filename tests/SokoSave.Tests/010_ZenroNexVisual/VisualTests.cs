@@ -40,6 +40,14 @@ namespace SokoSave.Tests.Visual
             }
         }
 
+        class SampleLink : TransparentLinkLabel
+        {
+            public void move(MouseButtons b)
+            {
+                OnMouseMove(new MouseEventArgs(b, 0, 1, 1, 0));
+            }
+        }
+
         static void pump(int ms)
         {
             for (DateTime end = DateTime.Now.AddMilliseconds(ms); DateTime.Now < end; )
@@ -185,6 +193,17 @@ namespace SokoSave.Tests.Visual
             } finally {
                 server.Stop();
                 local_detail.SetValue(null, null);
+            }
+        }
+
+        [Fact]
+        public void link_label_shows_active_color_only_while_pressed()
+        {
+            using (var link = new SampleLink { Size = new Size(40, 20) }) {
+                link.move(MouseButtons.None);
+                Assert.Equal(link.inactive_color, link.ForeColor);
+                link.move(MouseButtons.Left);
+                Assert.Equal(link.active_color, link.ForeColor);
             }
         }
 
