@@ -118,11 +118,17 @@ namespace ZenroNex.Visual
 		{
 			if (value != this.trackbar.Value)
 			{
-				// Suppresses value_changed for changes made in code; the flag is not reset if the
+				// Suppresses value_changed for changes made in code; the flag is reset even if the
 				// trackbar throws on an out-of-range value.
 				this.ignore_slider_moved = true;
-				this.trackbar.Value = value;
-				this.ignore_slider_moved = false;
+				try
+				{
+					this.trackbar.Value = value;
+				}
+				finally
+				{
+					this.ignore_slider_moved = false;
+				}
 			}
 		}
 		
