@@ -38,6 +38,10 @@ namespace ZenroNex.Visual {
       if (disposing && components != null) {
         components.Dispose();
       }
+      if (disposing) {
+        black_brush.Dispose();
+        white_brush.Dispose();
+      }
       base.Dispose (disposing);
     }
     
