@@ -85,9 +85,13 @@ namespace ZenroNex.Visual {
 
       // The clip is narrowed to the given rectangle for the shape only and is restored before the
       // text is drawn.
-      g.Clip=new Region(clip);
+      g.SetClip(clip);
 
       Size s=base.get_size(g);
+      // The body is kept at least as wide as the foot, as get_size makes room for.
+      if (foot!=Foot.NONE) {
+        s.Width=Math.Max(s.Width,FOOT_SIZE);
+      }
       // A top foot pushes both the bubble and the text down by FOOT_SIZE; a bottom foot hangs
       // below the body.
       int foot_height=(foot==Foot.TOP_LEFT||foot==Foot.TOP_RIGHT)?FOOT_SIZE:0;
@@ -154,6 +158,7 @@ namespace ZenroNex.Visual {
       }
 
       g.Clip=oc;
+      oc.Dispose();
 
       Point o1=o;
       o1.Offset(HPADDING,VPADDING+foot_height);
