@@ -2,9 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 using ZenroNex.Core;
+using ZenroNex.JSON;
 using ZenroNex.Visual;
 
 namespace SokoSave.Tests.Visual
@@ -28,6 +32,26 @@ namespace SokoSave.Tests.Visual
             {
                 return new MenuItem[] { new_menu_item("New"), new_menu_item("Open"), new_separator(), new_cancel_item() };
             }
+
+            // Mono marks no window active without a window manager.
+            public void activate()
+            {
+                OnActivated(EventArgs.Empty);
+            }
+        }
+
+        class SampleLink : TransparentLinkLabel
+        {
+            public void move(MouseButtons b)
+            {
+                OnMouseMove(new MouseEventArgs(b, 0, 1, 1, 0));
+            }
+        }
+
+        static void pump(int ms)
+        {
+            for (DateTime end = DateTime.Now.AddMilliseconds(ms); DateTime.Now < end; )
+                Application.DoEvents();
         }
 
         [Fact]
@@ -93,6 +117,93 @@ namespace SokoSave.Tests.Visual
                     Device.orientation = Device.Orientation.PORTRAIT;
                     form.Close();
                 }
+            }
+        }
+
+        [Fact]
+        public void background_keeps_the_area_the_open_input_panel_leaves()
+        {
+            using (var form = new SampleForm { StartPosition = FormStartPosition.Manual, Location = new Point(30, 40) })
+            using (var panel = new SoftInputPanel()) {
+                form.sip_auto_disable = false;
+                form.Show();
+                Application.DoEvents();
+                try {
+                    panel.Enabled = true;
+                    form.activate();
+                    form.activate();
+                    Assert.Equal(form.RectangleToClient(panel.VisibleDesktop), form.background.Bounds);
+                } finally {
+                    panel.Enabled = false;
+                    form.Close();
+                }
+            }
+        }
+
+        [Fact]
+        public void animator_steps_only_the_run_in_progress()
+        {
+            using (var form = new Form()) {
+                form.Show();
+                var animator = new Animator(form);
+                var ended = new List<object>();
+                int steps = 0;
+                // begin stops the run: no step follows.
+                animator.run(10, null, delegate { animator.stop(); }, delegate { steps++; return true; }, null);
+                pump(100);
+                Assert.False(animator.running);
+                Assert.Equal(0, steps);
+                // A second run ends the first.
+                animator.run(10, "first", null, delegate { return true; }, delegate(object o) { ended.Add(o); });
+                pump(100);
+                animator.run(10, "second", null, delegate { return false; }, delegate(object o) { ended.Add(o); });
+                pump(100);
+                Assert.Equal(new object[] { "first", "second" }, ended);
+                // Disposing the owner stops the steps.
+                animator.run(10, null, null, delegate { steps++; return true; }, null);
+                pump(100);
+                form.Dispose();
+                int last = steps;
+                pump(100);
+                Assert.Equal(last, steps);
+            }
+        }
+
+        [Fact]
+        public void aborted_update_check_reports_only_aborted()
+        {
+            // The listener takes the connection and never answers, so the check runs until aborted.
+            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            FieldInfo local_detail = typeof(Product).GetField("_local_detail", BindingFlags.NonPublic | BindingFlags.Static);
+            local_detail.SetValue(null, new ProductDetail((JSON_Object)new JSON_Parser("{\"version\": \"400\", \"manifest\": \"http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/manifest.json\"}").parse()));
+            var results = new List<ProductUpdatePanel.Result>();
+            try {
+                using (var form = new Form()) {
+                    var panel = new ProductUpdatePanel();
+                    form.Controls.Add(panel);
+                    form.Show();
+                    panel.product_checked += (p, e) => results.Add(e.result);
+                    panel.check();
+                    pump(1000);
+                    panel.abort();
+                    pump(200);
+                    Assert.Equal(new[] { ProductUpdatePanel.Result.ABORTED }, results.ToArray());
+                }
+            } finally {
+                server.Stop();
+                local_detail.SetValue(null, null);
+            }
+        }
+
+        [Fact]
+        public void link_label_shows_active_color_only_while_pressed()
+        {
+            using (var link = new SampleLink { Size = new Size(40, 20) }) {
+                link.move(MouseButtons.None);
+                Assert.Equal(link.inactive_color, link.ForeColor);
+                link.move(MouseButtons.Left);
+                Assert.Equal(link.active_color, link.ForeColor);
             }
         }
 
