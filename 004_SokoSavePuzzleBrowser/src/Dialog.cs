@@ -31,10 +31,10 @@ public class Dialog: BrowserDialog {
     // Data.
     private PuzzleItemCache item_cache;
     // Construct.
-    public Dialog(): this (null) {}
+    public Dialog(): this (create_item_cache(new GameCache())) {}
     /// <summary>
     /// The item cache is activated on load and deactivated on close, so it must not be null by
-    /// then; the parameterless constructor passes null.
+    /// then; the parameterless constructor makes one over the saved games.
     /// </summary>
     public Dialog(PuzzleItemCache item_cache):
         base(create_adaptor(item_cache)) {

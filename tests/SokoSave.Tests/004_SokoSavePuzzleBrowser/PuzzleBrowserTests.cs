@@ -111,6 +111,16 @@ namespace SokoSave.Tests.PuzzleBrowser
             Assert.True(first.equals(chosen.path));
         }
 
+        [Fact]
+        public void dialog_made_without_a_cache_opens_and_cancels()
+        {
+            using (Dialog dialog = new Dialog())
+            {
+                dialog.Shown += delegate { dialog.DialogResult = DialogResult.Cancel; };
+                Assert.Null(dialog.choose());
+            }
+        }
+
         static SokoSave.Visual.PuzzleControl find_preview(Control c)
         {
             if (c is SokoSave.Visual.PuzzleControl)
