@@ -29,7 +29,7 @@ public class BrowserDialog : MobileForm {
       }
 
    public BrowserDialog()
-      : this(default(Adaptor))
+      : this(new Adaptor { item_cache = BrowserView.get_default_item_cache() })
       {
       }
 

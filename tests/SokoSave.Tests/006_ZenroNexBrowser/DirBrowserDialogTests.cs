@@ -25,5 +25,16 @@ namespace SokoSave.Tests.Browser
                 }
             }
         }
+
+        [Fact]
+        public void browser_dialog_made_without_an_adaptor_opens_and_cancels()
+        {
+            using (new UserDataFolder())
+            using (BrowserDialog d = new BrowserDialog())
+            {
+                d.Shown += delegate { d.DialogResult = DialogResult.Cancel; };
+                Assert.Null(d.choose());
+            }
+        }
     }
 }
