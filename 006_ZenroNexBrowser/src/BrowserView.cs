@@ -82,8 +82,12 @@ namespace ZenroNex.Browser
 
         set
           {
-            // Setting a cache rebuilds the whole tree from its roots.
-            install_item_cache(value);
+            // Setting a cache rebuilds the whole tree from its roots; before the control has a
+            // parent (and so its images), OnParentChanged does so.
+            if (tagged_images == null)
+              _item_cache = value;
+            else
+              install_item_cache(value);
           }
       }
 
@@ -110,13 +114,13 @@ namespace ZenroNex.Browser
         base.OnParentChanged(e);
 
         // The image list must exist before the cache is installed, because add_item looks up icons
-        // in it. Each parent change rebuilds the images and replaces the current cache with a new
-        // default one.
+        // in it. Each parent change rebuilds the images and the tree, from a new default cache if
+        // no client has set one.
         tagged_images = get_common_images();
 
         ImageList     = tagged_images.image_list;
         
-        install_item_cache(get_default_item_cache());
+        install_item_cache(_item_cache != null ? _item_cache : get_default_item_cache());
       }
 
     //

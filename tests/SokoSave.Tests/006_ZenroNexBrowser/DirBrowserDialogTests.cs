@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 using SokoSave.Tests.Core;
@@ -34,6 +35,18 @@ namespace SokoSave.Tests.Browser
             {
                 d.Shown += delegate { d.DialogResult = DialogResult.Cancel; };
                 Assert.Null(d.choose());
+            }
+        }
+
+        [Fact]
+        public void view_given_a_cache_before_its_parent_shows_that_cache()
+        {
+            BrowserView v = new BrowserView();
+            v.item_cache = new ItemCache(c => new Item[] { new NamedDirItem("Mine", Path.GetTempPath(), c) });
+            using (Form f = new Form())
+            {
+                f.Controls.Add(v);
+                Assert.Equal("Mine", v.Nodes.Cast<TreeNode>().Single().Text);
             }
         }
     }
