@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
 using System.Windows.Forms;
 using Xunit;
 using ZenroNex.Core;
@@ -71,6 +73,25 @@ namespace SokoSave.Tests.Options
                 b.calls.Clear();
                 Assert.True(show(adaptor, d => d.DialogResult = DialogResult.OK));
                 Assert.Equal(new[] { "load", "activate", "validate", "save", "deactivate" }, b.calls);
+            }
+        }
+
+        [Fact]
+        public void an_abstract_pane_in_a_scanned_assembly_is_passed_over()
+        {
+            AssemblyBuilder ab = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("Panes"), AssemblyBuilderAccess.Run);
+            TypeBuilder tb = ab.DefineDynamicModule("Panes").DefineType("PaneBase",
+                TypeAttributes.Public | TypeAttributes.Abstract, typeof(object), new[] { typeof(Pane) });
+            foreach (MethodInfo m in typeof(Pane).GetMethods())
+                tb.DefineMethod(m.Name, MethodAttributes.Public | MethodAttributes.Abstract | MethodAttributes.Virtual,
+                    m.ReturnType, m.GetParameters().Select(p => p.ParameterType).ToArray());
+            tb.CreateType();
+            using (new UserDataFolder())
+            {
+                TestPane a = new TestPane("a");
+                Assert.True(show(new Adaptor { assemblies = new Assembly[] { ab }, panes = new Pane[] { a } },
+                    d => d.DialogResult = DialogResult.OK));
+                Assert.Contains("save", a.calls);
             }
         }
     }

@@ -48,9 +48,7 @@ namespace ZenroNex.Options {
             List<Type> list = new List<Type>();
             Type pane_type = typeof(Pane);
             foreach (Type t in a.GetTypes()) {
-                // Abstract classes pass this test too, so an abstract Pane in a scanned assembly
-                // makes instantiate_panes throw.
-                if (!t.IsInterface && pane_type.IsAssignableFrom(t)) {
+                if (!t.IsInterface && !t.IsAbstract && pane_type.IsAssignableFrom(t)) {
                     list.Add(t);
                 }
             }
