@@ -519,6 +519,7 @@ public class SkinCommon : SkinBase {
 
 		private void render_wall(CellMask mask, Graphics g, Point p) {
 			using(Graphics d = Graphics.FromImage(canvas)) {
+				d.Clear(Color.Transparent);
 				splat_wall_quadrant(QUADRANT0, mask, d);
 				splat_wall_quadrant(QUADRANT1, mask, d);
 				splat_wall_quadrant(QUADRANT2, mask, d);

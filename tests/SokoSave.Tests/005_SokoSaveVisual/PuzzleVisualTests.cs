@@ -15,8 +15,9 @@ namespace SokoSave.Tests.PuzzleVisual
         static Color tile_color(int col, int row) { return Color.FromArgb(255, 20 + col * 25, 20 + row * 40, 90); }
 
         // A sheet of cols x rows tiles of t pixels, each tile filled with its own colour; the
-        // wallmeta tile [3, 1] gets a 3x5 corner of another colour.
-        static string draw_sheet(int cols, int rows, int t)
+        // wallmeta tile [3, 1] gets a 3x5 corner of another colour, and the wallsolo tile [2, 1]
+        // is left transparent if asked.
+        static string draw_sheet(int cols, int rows, int t, bool clear_solo = false)
         {
             string path = Path.Combine(Path.GetTempPath(), "sheet" + Guid.NewGuid().ToString("N") + ".png");
             using (Bitmap b = new Bitmap(cols * t, rows * t))
@@ -27,6 +28,11 @@ namespace SokoSave.Tests.PuzzleVisual
                         using (Brush br = new SolidBrush(tile_color(c, r)))
                             g.FillRectangle(br, c * t, r * t, t, t);
                 g.FillRectangle(Brushes.White, 3 * t, t, 3, 5);
+                if (clear_solo)
+                {
+                    g.SetClip(new Rectangle(2 * t, t, t, t));
+                    g.Clear(Color.Transparent);
+                }
                 b.Save(path, ImageFormat.Png);
             }
             return path;
@@ -61,6 +67,27 @@ namespace SokoSave.Tests.PuzzleVisual
                 CellMask frame2 = (CellMask) (2 * (int) CellMask.ANIMATION_BASE);
                 Assert.Equal(tile_color(2, 3), sample(s.unscaled_tiles[CellMask.PUSHER_OFF_GOAL | CellMask.SELECTED | frame2]));
                 Assert.Equal(tile_color(5, 4), sample(s.unscaled_tiles[CellMask.BOX_OFF_GOAL | CellMask.SELECTED | (CellMask) (5 * (int) CellMask.ANIMATION_BASE)]));
+            }
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void skin_common_draws_a_wall_without_the_wall_drawn_before()
+        {
+            string path = draw_sheet(4, 3, 8, true);
+            using (SkinCommon s = new SkinCommon(new FilePath(path)))
+            using (SkinTilesBase<SkinCommon> tiles = (SkinTilesBase<SkinCommon>) s.get_tiles(8))
+            using (Bitmap b = new Bitmap(8, 8))
+            {
+                using (Graphics g = Graphics.FromImage(b))
+                    tiles.render(CellMask.WALL | CellMask.DIRECTION_MASK, g, Point.Empty);
+                Assert.Equal(tile_color(3, 2), b.GetPixel(4, 4));   // embedded wall
+                using (Graphics g = Graphics.FromImage(b))
+                {
+                    g.Clear(Color.Transparent);
+                    tiles.render(CellMask.WALL, g, Point.Empty);    // the transparent solo wall
+                }
+                Assert.Equal(0, b.GetPixel(4, 4).A);
             }
             File.Delete(path);
         }
