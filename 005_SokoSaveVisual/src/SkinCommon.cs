@@ -273,6 +273,8 @@ public class SkinCommon : SkinBase {
 		if(t != null) {
 			tiles[m] = t;
 		} else if(!optional) {
+			// The skin is not made, so the tiles cut so far are released here.
+			ListUtil.dispose(tiles.Values);
 			throw new Exception(def.path, "error.missing", key);
 		}
 	}

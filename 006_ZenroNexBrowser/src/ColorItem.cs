@@ -162,6 +162,8 @@ public class ColorItem : Item
 
                   g.FillRegion(inset_brush, reg1);
                   g.FillRegion(border_brush, reg2);
+                  reg1.Dispose();
+                  reg2.Dispose();
                   g.FillRectangle(brush, r2);
                   }
                }
