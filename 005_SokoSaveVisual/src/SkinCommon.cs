@@ -273,6 +273,8 @@ public class SkinCommon : SkinBase {
 		if(t != null) {
 			tiles[m] = t;
 		} else if(!optional) {
+			// The skin is not made, so the tiles cut so far are released here.
+			ListUtil.dispose(tiles.Values);
 			throw new Exception(def.path, "error.missing", key);
 		}
 	}
@@ -519,6 +521,7 @@ public class SkinCommon : SkinBase {
 
 		private void render_wall(CellMask mask, Graphics g, Point p) {
 			using(Graphics d = Graphics.FromImage(canvas)) {
+				d.Clear(Color.Transparent);
 				splat_wall_quadrant(QUADRANT0, mask, d);
 				splat_wall_quadrant(QUADRANT1, mask, d);
 				splat_wall_quadrant(QUADRANT2, mask, d);
