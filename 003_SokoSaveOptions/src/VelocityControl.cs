@@ -451,6 +451,9 @@ namespace SokoSave.Options
         #region Clean-up
 		protected override void Dispose(bool disposing)
 		{
+			if(disposing) {
+				this.active = false;
+			}
 			if(disposing && (this.components != null)) {
 				this.components.Dispose();
 			}

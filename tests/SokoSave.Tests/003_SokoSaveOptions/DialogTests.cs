@@ -199,6 +199,10 @@ namespace SokoSave.Tests.SokoOptions
                 Assert.False(view.puzzle.is_pusher(new Coord(0, 0)));
                 select(d, "folders");
                 Assert.Null(view.puzzle);
+                // A pane disposed while it shows its previews stops them too.
+                select(d, "animation");
+                find<AnimationPane>(d).Dispose();
+                Assert.Null(view.puzzle);
                 return false;
             });
         }
