@@ -47,10 +47,7 @@ public class AboutDialog : ZenroNex.Visual.MobileForm
         // Any result other than OUTDATED clears the flag, so a later failed or negative check
         // reverts the menu to the website item.
         newer_available = (e.result == ZenroNex.Visual.ProductUpdatePanel.Result.OUTDATED);
-        // The menu is rebuilt only when a newer release turns up; a negative result leaves the
-        // website item in place.
-        if (newer_available)
-            refresh_menu();
+        refresh_menu();
     }
 
     protected override IEnumerable<MenuItem> create_menu_items(ZenroNex.Visual.Device.Orientation o)
