@@ -109,12 +109,11 @@ namespace SokoSave.Options
                 : prd + '.' + PREF_ROOT_PANE);
             puzzle_preview = c.lookup<PuzzlePreview>(ContextTag.PUZZLE_PREVIEW);
             puzzle_preview.assert_unparented();
-            // The menu overlay is not synced here; it changes only when its switch changes while
-            // the pane is active.
             puzzle_preview.score_overlay_visible = score_overlay_switch.Checked;
             puzzle_preview.navigation_overlay_visible = 
                 navigation_overlay_switch.Checked;
             puzzle_preview.title_overlay_visible = title_overlay_switch.Checked;
+            puzzle_preview.menu_overlay_visible = menu_overlay_switch.Checked;
             preview_panel.Controls.Add(puzzle_preview);
             // The preview is added after the toolbar, so it is brought to the front to keep it on
             // top of the toolbar in z-order.
