@@ -231,8 +231,8 @@ namespace SokoSave.Options {
 
     /// <summary>
     /// Temporarily switches the assist mode and selects start to read the highlighted cells, then
-    /// clicks start again and restores the mode; the clicks assume a second click on start toggles
-    /// its selection off.
+    /// clicks start again if it was not selected before and restores the mode; the clicks assume a
+    /// second click on start toggles its selection off.
     /// </summary>
     private static List<Coord> find_reachable(
         Game g, Coord start, Game.AssistMode mode) {
@@ -241,7 +241,8 @@ namespace SokoSave.Options {
       Game.AssistMode mode_0 = g.get_assist_mode();
       g.set_assist_mode(mode);
       // Clicking an already selected cell would deselect it and leave nothing highlighted.
-      if (!puzzle.is_selected(start)) {
+      bool was_selected = puzzle.is_selected(start);
+      if (!was_selected) {
         g.click_non_destination(start);
       }
       int w = puzzle.width;
@@ -254,7 +255,9 @@ namespace SokoSave.Options {
           }
         }
       }
-      g.click_non_destination(start);
+      if (!was_selected) {
+        g.click_non_destination(start);
+      }
       g.set_assist_mode(mode_0);
       return result;
     }
