@@ -207,20 +207,6 @@ namespace ZenroNex.JSON {
 		}
 
 		/// <summary>
-		/// Drops everything from the first '.', 'e' or 'E' onward; "-3.7E2" becomes "-3".
-		/// </summary>
-		private static string truncate (string s)
-		{
-			char[] delims = new char[] {'.', 'e', 'E'};
-			int x;
-			// After the first cut no delimiter remains, so the loop body runs at most once.
-			while ((x = s.IndexOfAny (delims)) >= 0) {
-				s = s.Substring (0, x);
-			}
-			return s;
-		}
-
-		/// <summary>
 		/// Returns parsed and natively typed number object which holds the smallest data
 		/// type the number will fit into. This "small" value is boxed, so the number is
 		/// returned as an object. If the value cannot ever be unboxed to anything but
