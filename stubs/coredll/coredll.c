@@ -1,6 +1,6 @@
 /* Stand-in for the Windows CE shell calls of coredll.dll (SHGetFileInfo, DestroyIcon): a desktop
  * has no shell icons, so every lookup hands back a blank icon made with libgdiplus, which Mono's
- * Icon.FromHandle takes. Built by 010_ZenroNexVisual into libcoredll.so. */
+ * Icon.FromHandle takes. Built by ZenroNex.Visual into libcoredll.so. */
 #include <stdint.h>
 #include <string.h>
 
