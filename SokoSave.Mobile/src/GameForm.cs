@@ -642,7 +642,7 @@ namespace SokoSave.Mobile
 				{
 					playback_toolbar = new PlaybackToolbar();
 					playback_toolbar.playback_controls.action += new PlaybackHandler(playback_action);
-					refresh_plabyack_toolbar();
+					refresh_playback_toolbar();
 					background.Controls.Add(playback_toolbar);
 				}
 			}
@@ -1747,7 +1747,7 @@ namespace SokoSave.Mobile
 
 		private void refresh_game_controls()
 		{
-			refresh_plabyack_toolbar();
+			refresh_playback_toolbar();
 			refresh_game_items();
 
 			if(score_overlay != null)
@@ -1764,7 +1764,7 @@ namespace SokoSave.Mobile
 			}
 		}
 
-		private void refresh_plabyack_toolbar()
+		private void refresh_playback_toolbar()
 		{
 			if(playback_toolbar != null)
 			{
