@@ -336,7 +336,7 @@ namespace SokoSave.Mobile
 
 			// Binds the configured orientation hardware key without unbinding any other; OnClosed
 			// does the reverse.
-			setup_orient_toggle((HardwareKeys)0, VisualOptions.orientation_hardware_button);
+			setup_orient_toggle(HardwareKeys.None, VisualOptions.orientation_hardware_button);
 
 			setup_animation();
 			setup_accessory_states();
@@ -389,7 +389,7 @@ namespace SokoSave.Mobile
 			SokoSave.Core.CoreOptions.fullscreen = fullscreen;
 
 			// Releases the orientation key binding made in OnLoad.
-			setup_orient_toggle(SokoSave.Visual.VisualOptions.orientation_hardware_button, (HardwareKeys)0);
+			setup_orient_toggle(SokoSave.Visual.VisualOptions.orientation_hardware_button, HardwareKeys.None);
 			base.OnClosed(e);
 		}
 
@@ -475,8 +475,8 @@ namespace SokoSave.Mobile
 		#region Instance methods: helpers
 
 		/// <summary>
-		/// Zero stands for no key: a zero unbind skips unbinding and a zero bind skips binding.
-		/// Equal keys change nothing.
+		/// HardwareKeys.None stands for no key: a None unbind skips unbinding and a None bind skips
+		/// binding. Equal keys change nothing.
 		/// </summary>
 		private void setup_orient_toggle(Microsoft.WindowsCE.Forms.HardwareKeys unbind, Microsoft.WindowsCE.Forms.HardwareKeys bind)
 		{
@@ -484,12 +484,12 @@ namespace SokoSave.Mobile
 
 			if(unbind != bind)
 			{
-				if(unbind != (Microsoft.WindowsCE.Forms.HardwareKeys)0)
+				if(unbind != HardwareKeys.None)
 				{
 					app_buttons_global.unbind(unbind).Dispose();
 				}
 
-				if(bind != (Microsoft.WindowsCE.Forms.HardwareKeys)0)
+				if(bind != HardwareKeys.None)
 				{
 					app_buttons_global.bind(bind, new OrientationToggleForm(bind), true, true);
 				}
@@ -568,9 +568,9 @@ namespace SokoSave.Mobile
 			items.Add(game_sib_prev_unsolved_item = new_menu_item(res["menu.game.items.previousunsolved"], prev_unsolved_puzzle_click));
 			items.Add(new_separator());
 
-			// Orientation zero is portrait; there the playback items go straight into the game
-			// menu, otherwise into a submenu.
-			if(o == (Device.Orientation)0)
+			// In portrait the playback items go straight into the game menu, otherwise into a
+			// submenu.
+			if(o == Device.Orientation.PORTRAIT)
 			{
 				create_playback_items(items);
 			}
@@ -618,7 +618,7 @@ namespace SokoSave.Mobile
 
 		private MenuItem create_orientation_menu()
 		{
-			bool portrait_initial = (Device.orientation == (Device.Orientation)0);
+			bool portrait_initial = (Device.orientation == Device.Orientation.PORTRAIT);
 
 			MenuItem result = new_menu_item(res["menu.orientation.text"]);
 			Menu.MenuItemCollection items = result.MenuItems;
@@ -1327,12 +1327,12 @@ namespace SokoSave.Mobile
 
 		private void orient_portrait_click(object sender, EventArgs e)
 		{
-			Device.orientation = (Device.Orientation)0;
+			Device.orientation = Device.Orientation.PORTRAIT;
 		}
 
 		private void orient_landscape_click(object sender, EventArgs e)
 		{
-			Device.orientation = (ZenroNex.Visual.Device.Orientation)1;
+			Device.orientation = Device.Orientation.LANDSCAPE;
 		}
 
 		#endregion
@@ -1555,7 +1555,7 @@ namespace SokoSave.Mobile
 
 			// Enter cycles navigation modes only when the mode's own handler left it unhandled. In
 			// cursor mode Enter with an active cursor clicks the cursor cell instead.
-			if(!e.Handled && e.KeyValue == 13) // enter
+			if(!e.Handled && (Keys)e.KeyValue == Keys.Enter)
 			{
 				set_next_navigation_mode();
 				e.Handled = true;
@@ -1613,7 +1613,7 @@ namespace SokoSave.Mobile
 		{
 			if(game != null && !game.is_solved())
 			{
-				if(e.KeyValue == 13) // enter
+				if((Keys)e.KeyValue == Keys.Enter)
 				{
 					if(game.is_cursor_active())
 					{
