@@ -33,17 +33,17 @@ public class Upgrade : ProductUpgrade
         // "Seamless ..." versions instead.
 
         string factory = CoreOptions.path_skins_factory;
-        string succ_floor = Path.Combine(factory, "SokoSave Smooth Floor - Sam Rivers.png");
-        string succ_wall = Path.Combine(factory, "SokoSave Smooth Wall - Sam Rivers.png");
+        string smooth_floor = Path.Combine(factory, "SokoSave Smooth Floor - Sam Rivers.png");
+        string smooth_wall = Path.Combine(factory, "SokoSave Smooth Wall - Sam Rivers.png");
 
         // Both retired factory files are deleted first; the current skin is then pointed at the
         // Seamless file of the same name.
-        File.Delete(succ_floor);
-        File.Delete(succ_wall);
+        File.Delete(smooth_floor);
+        File.Delete(smooth_wall);
 
         string current_skin = VisualOptions.skin.full_name;
-        if (PathUtil.equals(current_skin, succ_floor) ||
-            PathUtil.equals(current_skin, succ_wall))
+        if (PathUtil.equals(current_skin, smooth_floor) ||
+            PathUtil.equals(current_skin, smooth_wall))
         {
             // Only the selected skin is repointed; "Smooth" is replaced everywhere in the full
             // path, folders included.
@@ -64,12 +64,12 @@ public class Upgrade : ProductUpgrade
 
         // By now path_puzzles holds the localized folder; the cache is moved from the old
         // "Puzzles" path to it.
-        string factory_path = CoreOptions.path_puzzles;
-        if (Directory.Exists(factory_path))
+        string localized_path = CoreOptions.path_puzzles;
+        if (Directory.Exists(localized_path))
         {
-            string new_user_path = Path.Combine(Path.GetDirectoryName(factory_path), "Puzzles");
+            string invariant_path = Path.Combine(Path.GetDirectoryName(localized_path), "Puzzles");
             GameCache cache = new GameCache();
-            cache.rename_path(new_user_path, factory_path);
+            cache.rename_path(invariant_path, localized_path);
         }
     }
 
