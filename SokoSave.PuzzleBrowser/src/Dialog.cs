@@ -79,10 +79,10 @@ public class Dialog: BrowserDialog {
     }
     // Support.
     private static Inspector[] get_inspectors(out string fallback_tag) {
-        Inspector i1 = new PreviewInspector();
-        Inspector i2 = new DetailsInspector();
-        fallback_tag = i1.get_tag();
-        return new Inspector[] { i1, i2 };
+        Inspector preview = new PreviewInspector();
+        Inspector details = new DetailsInspector();
+        fallback_tag = preview.get_tag();
+        return new Inspector[] { preview, details };
     }
     public static PuzzleItemCache create_item_cache(GameCache game_cache) {
         return new PuzzleItemCache(

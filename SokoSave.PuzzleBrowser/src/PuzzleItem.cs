@@ -40,13 +40,13 @@ public class PuzzleItem: Item {
     /// </summary>
     public PuzzleItem(VirtualPath x, Stream s, PuzzleDisposition d) {
         using (Input input = new Input(s)) {
-            PuzzleSource[] a = PuzzleLoader.load_puzzle_archive(input, x);
-            if (a == null || a.Length == 0) {
+            PuzzleSource[] sources = PuzzleLoader.load_puzzle_archive(input, x);
+            if (sources == null || sources.Length == 0) {
                 throw new PuzzleMissingException(x);
-            } else if (a.Length > 1) {
+            } else if (sources.Length > 1) {
                 throw new PuzzleCollectionException(x);
             } else {
-                source = a[0];
+                source = sources[0];
                 disposition = d;
             }
         }
