@@ -20,14 +20,14 @@ namespace ZenroNex.Core
 		public Checksum(string source) {
 			// Compute the value of this hash purely from the source file.
 			var utf8 = Encoding.UTF8.GetBytes(source);
-			var md5x = MD5.Create().ComputeHash(utf8);
+			var md5 = MD5.Create().ComputeHash(utf8);
 			var sha1 = SHA1.Create().ComputeHash(utf8);
 			
 			// Layout is MD5 (16 bytes) followed by SHA-1 (20 bytes), 36 bytes in all; serialized
 			// form is 48 Base64 characters.
-			_value = new byte[md5x.Length + sha1.Length];
-			Array.Copy(md5x, _value, md5x.Length);
-			Array.Copy(sha1, 0, _value, md5x.Length, sha1.Length);
+			_value = new byte[md5.Length + sha1.Length];
+			Array.Copy(md5, _value, md5.Length);
+			Array.Copy(sha1, 0, _value, md5.Length, sha1.Length);
 		}
 
 		public string serialize() {
