@@ -63,7 +63,7 @@ namespace ZenroNex.Core
 			foreach (byte b in value) {
 				// Multiplies by 65599 and adds the byte; overflow wraps silently unless built with
 				// checked arithmetic.
-				hash = (int) (b + (hash << 6) + (hash << 16) - hash);
+				hash = b + (hash << 6) + (hash << 16) - hash;
 			}
 			return hash;
 		}
