@@ -31,10 +31,10 @@ namespace ZenroNex.Core {
 		}
 		
 		if (create) {
-		    ResourceSet foo = ResourceUtilJSON.load_resource_set<ResourceSetJSON>(this.type, culture);
-		    if (foo != null) {
-			this.ResourceSets.Add(culture, foo);
-			return foo;
+		    ResourceSet resource_set = ResourceUtilJSON.load_resource_set<ResourceSetJSON>(this.type, culture);
+		    if (resource_set != null) {
+			this.ResourceSets.Add(culture, resource_set);
+			return resource_set;
 		    }
 		}
 		
