@@ -16,8 +16,7 @@ namespace ZenroNex.Core {
     /// </summary>
     public string this[string k] {
 	get {
-	    string value = this.GetString(k);
-	    return value;
+	    return this.GetString(k);
 	}
     }
 
