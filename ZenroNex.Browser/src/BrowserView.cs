@@ -385,9 +385,9 @@ namespace ZenroNex.Browser
       {
         // Copying the event to a local means a handler that unsubscribes between the null check
         // and the call cannot cause a null invocation.
-        ImageHandler decision_maker = image_precache;
+        ImageHandler handler = image_precache;
 
-        if (decision_maker != null)
+        if (handler != null)
           {
             //
             // let the client in on the action...
@@ -395,15 +395,15 @@ namespace ZenroNex.Browser
 
             ImageArgs  e = new ImageArgs(list);
 
-            decision_maker(this, e);
+            handler(this, e);
           }
       }
 
     private void                     on_item_selected(TreeNode n)
       {
-        ItemHandler decision_maker = item_selected;
+        ItemHandler handler = item_selected;
 
-        if (decision_maker != null)
+        if (handler != null)
           {
             //
             // let the client in on the action...
@@ -411,7 +411,7 @@ namespace ZenroNex.Browser
 
             ItemArgs  e = new ItemArgs(to_item(n));
 
-            decision_maker(this, e);
+            handler(this, e);
           }
       }
 
