@@ -297,9 +297,9 @@ public class BrowserDialog : MobileForm {
          browser_view.Focus();
       }
 
-   private void set_show_all(bool x)
+   private void set_show_all(bool show_all)
       {
-      adaptor.item_cache.set_filtered(!x);
+      adaptor.item_cache.set_filtered(!show_all);
       refresh_show_all_item();
       }
 
@@ -330,9 +330,9 @@ public class BrowserDialog : MobileForm {
       {
       // The preference stores the new show-all state: a cache that is filtered now means show-all
       // is being switched on.
-      bool x = adaptor.item_cache.is_filtered();
-      Preferences.user.set_bool(pref_key(PREF_SHOW_ALL), x);
-      set_show_all(x);
+      bool show_all = adaptor.item_cache.is_filtered();
+      Preferences.user.set_bool(pref_key(PREF_SHOW_ALL), show_all);
+      set_show_all(show_all);
       // Re-attaches the cache so the tree is rebuilt under the new filter. The old selection is
       // gone, so controls are refreshed with no item.
       populate_root();
