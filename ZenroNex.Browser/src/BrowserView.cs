@@ -336,11 +336,9 @@ namespace ZenroNex.Browser
         // fill in the expanded tree node
         //
 
-        TreeNode  node = e.Node;
-
         // Children are loaded before the base call, so BeforeExpand subscribers see the filled
         // node. The node stays loaded even if a subscriber cancels the expand.
-        populate_node_if_needed(node);
+        populate_node_if_needed(e.Node);
 
         //
         // back to work as usual
@@ -393,9 +391,7 @@ namespace ZenroNex.Browser
             // let the client in on the action...
             //
 
-            ImageArgs  e = new ImageArgs(list);
-
-            handler(this, e);
+            handler(this, new ImageArgs(list));
           }
       }
 
@@ -409,9 +405,7 @@ namespace ZenroNex.Browser
             // let the client in on the action...
             //
 
-            ItemArgs  e = new ItemArgs(to_item(n));
-
-            handler(this, e);
+            handler(this, new ItemArgs(to_item(n)));
           }
       }
 

@@ -17,8 +17,7 @@ public class DirBrowserDialog : BrowserDialog {
 
    public static DirectoryInfo choose_dir(DirectoryInfo preselect)
       {
-      string s = preselect != null ? preselect.FullName : null;
-      return choose_dir(s);
+      return choose_dir(preselect != null ? preselect.FullName : null);
       }
 
    public static DirectoryInfo choose_dir(string preselect)
