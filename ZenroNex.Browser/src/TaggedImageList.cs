@@ -43,7 +43,7 @@ public class TaggedImageList : IDisposable
 
    public TaggedImageList(int dpi)
       {
-      // The dictionary flags are not shown here; lookups rely on whatever key comparison it uses.
+      // Tags are compared without case.
       tags        = DictUtil.create<int>(true, true);
       _image_list = new ImageList();
       _dpi        = dpi;
