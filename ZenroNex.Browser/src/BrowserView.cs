@@ -336,11 +336,9 @@ namespace ZenroNex.Browser
         // fill in the expanded tree node
         //
 
-        TreeNode  node = e.Node;
-
         // Children are loaded before the base call, so BeforeExpand subscribers see the filled
         // node. The node stays loaded even if a subscriber cancels the expand.
-        populate_node_if_needed(node);
+        populate_node_if_needed(e.Node);
 
         //
         // back to work as usual
@@ -385,33 +383,29 @@ namespace ZenroNex.Browser
       {
         // Copying the event to a local means a handler that unsubscribes between the null check
         // and the call cannot cause a null invocation.
-        ImageHandler decision_maker = image_precache;
+        ImageHandler handler = image_precache;
 
-        if (decision_maker != null)
+        if (handler != null)
           {
             //
             // let the client in on the action...
             //
 
-            ImageArgs  e = new ImageArgs(list);
-
-            decision_maker(this, e);
+            handler(this, new ImageArgs(list));
           }
       }
 
     private void                     on_item_selected(TreeNode n)
       {
-        ItemHandler decision_maker = item_selected;
+        ItemHandler handler = item_selected;
 
-        if (decision_maker != null)
+        if (handler != null)
           {
             //
             // let the client in on the action...
             //
 
-            ItemArgs  e = new ItemArgs(to_item(n));
-
-            decision_maker(this, e);
+            handler(this, new ItemArgs(to_item(n)));
           }
       }
 
