@@ -16,7 +16,7 @@ private static JSON_Value parse_value(JSON_Lexer lex)
   case JSON_Lexer.Token.NUMBER:
     return parse_number(lex);
   case JSON_Lexer.Token.STRING:
-    return prase_string(lex);
+    return parse_string(lex);
   case JSON_Lexer.Token.SYMBOL:
     return parse_symbol(lex);
   default:
@@ -31,7 +31,7 @@ private static JSON_Value parse_number(JSON_Lexer lex)
   return new JSON_Number(x);
 }
 
-private static JSON_Value prase_string(JSON_Lexer lex)
+private static JSON_Value parse_string(JSON_Lexer lex)
 {
   string x = lex.get_lexeme();
   lex.advance();
