@@ -238,11 +238,11 @@ public class SkinCommon : SkinBase {
 		if(frames != null) {
 			uint frame = 0;
 			foreach(Image i in frames) {
-				// The frame index is packed into the mask's top bits in steps of 0x100000; once
-				// the step wraps uint back to 0, further frames are dropped, so at most 4096
+				// The frame index is packed into the mask's top bits in steps of ANIMATION_BASE;
+				// once the step wraps uint back to 0, further frames are dropped, so at most 4096
 				// frames are stored.
 				tiles[(CellMask) ((uint) m | frame)] = i;
-				frame += 0x100000;
+				frame += (uint) CellMask.ANIMATION_BASE;
 				if(frame == 0) { break; }
 			}
 		}
