@@ -208,7 +208,7 @@ public class SkinCommon : SkinBase {
 		int row = Convert.ToInt32(search(key, def));
 		foreach(Direction d in Direction.all_square) {
 			int col = Convert.ToInt32(search(PUSHER_ORIENT_BASE_KEY + d.ToString(), def));
-			tiles[m|Puzzle.to_mask(d)] = (Image) extract(src, new Coord(col, row), size);
+			tiles[m|Puzzle.to_mask(d)] = extract(src, new Coord(col, row), size);
 		}
 	}
 
