@@ -479,11 +479,11 @@ public class SkinCommon : SkinBase {
 		}
 
 		public override void render(CellMask mask, Graphics g, Point p) {
-			bool wall_continues = ((mask & CellMask.WALL) != 0);
-			bool wall_finite = ((mask & TILE_MASK) != 0);
-			if(wall_continues) {
+			bool is_wall = ((mask & CellMask.WALL) != 0);
+			bool has_tile = ((mask & TILE_MASK) != 0);
+			if(is_wall) {
 				render_wall(mask, g, p);
-			} else if(wall_finite) {
+			} else if(has_tile) {
 				render_tile(mask, g, p);
 			}
 			if((mask & CellMask.CURSOR) != 0) { render_cursor(mask, g, p); }
