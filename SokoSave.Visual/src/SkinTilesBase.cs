@@ -67,18 +67,18 @@ public abstract class SkinTilesBase<T>: SkinTiles, IDisposable {
 	private void render_cursor(Graphics g, Brush b, Point p) {
 		// Four 2-pixel-thick ticks point at the tile centre, each tile_size/6 long, starting
 		// tile_size/4 in from the edge.
-		int ofs_cursor_x = tile_size/4;
-		int ofs_cursor_y = tile_size/6;
+		int ofs_tick = tile_size/4;
+		int len_tick = tile_size/6;
 		int ofs_x = p.X + tile_size/2 - 1;
 		int ofs_y = p.Y + tile_size/2 - 1;
 		g.FillRectangle(b, new Rectangle(
-			p.X + ofs_cursor_x, ofs_y, ofs_cursor_y, 2));
+			p.X + ofs_tick, ofs_y, len_tick, 2));
 		g.FillRectangle(b, new Rectangle(
-			p.X - ofs_cursor_x - ofs_cursor_y + tile_size, ofs_y, ofs_cursor_y, 2));
+			p.X - ofs_tick - len_tick + tile_size, ofs_y, len_tick, 2));
 		g.FillRectangle(b, new Rectangle(
-			ofs_x, p.Y + ofs_cursor_x, 2, ofs_cursor_y));
+			ofs_x, p.Y + ofs_tick, 2, len_tick));
 		g.FillRectangle(b, new Rectangle(
-			ofs_x, p.Y - ofs_cursor_x - ofs_cursor_y + tile_size, 2, ofs_cursor_y));
+			ofs_x, p.Y - ofs_tick - len_tick + tile_size, 2, len_tick));
 	}
 
 	protected void render_selected(Graphics g, Point p) {
@@ -89,9 +89,9 @@ public abstract class SkinTilesBase<T>: SkinTiles, IDisposable {
 	}
 
 	private void render_selected(Graphics g, Pen c, Point p) {
-		int cursor = tile_size/6;
+		int ofs = tile_size/6;
 		Rectangle rect = new Rectangle(p.X, p.Y, tile_size, tile_size);
-		rect.Inflate(-cursor, -cursor);
+		rect.Inflate(-ofs, -ofs);
 		g.DrawEllipse(c, rect);
 	}
 
