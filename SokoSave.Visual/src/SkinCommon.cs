@@ -208,7 +208,7 @@ public class SkinCommon : SkinBase {
 		int row = Convert.ToInt32(search(key, def));
 		foreach(Direction d in Direction.all_square) {
 			int col = Convert.ToInt32(search(PUSHER_ORIENT_BASE_KEY + d.ToString(), def));
-			tiles[m|Puzzle.to_mask(d)] = (Image) extract(src, new Coord(col, row), size);
+			tiles[m|Puzzle.to_mask(d)] = extract(src, new Coord(col, row), size);
 		}
 	}
 
@@ -238,11 +238,11 @@ public class SkinCommon : SkinBase {
 		if(frames != null) {
 			uint frame = 0;
 			foreach(Image i in frames) {
-				// The frame index is packed into the mask's top bits in steps of 0x100000; once
-				// the step wraps uint back to 0, further frames are dropped, so at most 4096
+				// The frame index is packed into the mask's top bits in steps of ANIMATION_BASE;
+				// once the step wraps uint back to 0, further frames are dropped, so at most 4096
 				// frames are stored.
 				tiles[(CellMask) ((uint) m | frame)] = i;
-				frame += 0x100000;
+				frame += (uint) CellMask.ANIMATION_BASE;
 				if(frame == 0) { break; }
 			}
 		}
@@ -479,11 +479,11 @@ public class SkinCommon : SkinBase {
 		}
 
 		public override void render(CellMask mask, Graphics g, Point p) {
-			bool wall_continues = ((mask & CellMask.WALL) != 0);
-			bool wall_finite = ((mask & TILE_MASK) != 0);
-			if(wall_continues) {
+			bool is_wall = ((mask & CellMask.WALL) != 0);
+			bool has_tile = ((mask & TILE_MASK) != 0);
+			if(is_wall) {
 				render_wall(mask, g, p);
-			} else if(wall_finite) {
+			} else if(has_tile) {
 				render_tile(mask, g, p);
 			}
 			if((mask & CellMask.CURSOR) != 0) { render_cursor(mask, g, p); }
