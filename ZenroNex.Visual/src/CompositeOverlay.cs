@@ -75,9 +75,9 @@ namespace ZenroNex.Visual
 		{
 			// Union starts from an empty rectangle at 0,0, so the size also covers the origin.
 			Rectangle r = Rectangle.Empty;
-			foreach (OverlayInfo obj in this.children)
+			foreach (OverlayInfo info in this.children)
 			{
-				r = Rectangle.Union(r, obj.bounds);
+				r = Rectangle.Union(r, info.bounds);
 			}
 			return r.Size;
 		}
@@ -94,12 +94,12 @@ namespace ZenroNex.Visual
 		/// </summary>
 		public override void paint(Graphics g, Point origin, Rectangle clip)
 		{
-			foreach (OverlayInfo obj in this.children)
+			foreach (OverlayInfo info in this.children)
 			{
-				Rectangle r = obj.bounds;
+				Rectangle r = info.bounds;
 				Point pp = r.Location;
 				pp.Offset(origin.X, origin.Y);
-				obj.overlay.paint(g, pp, clip);
+				info.overlay.paint(g, pp, clip);
 			}
 		}
 

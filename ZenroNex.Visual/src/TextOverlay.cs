@@ -50,12 +50,12 @@ namespace ZenroNex.Visual
 		{
 			if (s != null)
 			{
-				string _s = this.normalize(s);
+				string normalized = this.normalize(s);
 				// Text that differs only in surrounding whitespace or line endings leaves the
 				// lines unchanged and raises no invalidation.
-				if (_s != this.normalize(this.text))
+				if (normalized != this.normalize(this.text))
 				{
-					this.lines = _s.Split('\n');		
+					this.lines = normalized.Split('\n');		
 					this.line_sizes = new Size[this.lines.Length];
 					this.dirty = true;
 				}

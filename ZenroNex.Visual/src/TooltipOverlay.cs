@@ -81,7 +81,7 @@ namespace ZenroNex.Visual {
       Point o=origin;
       o.Offset(margin,margin);
 
-      Region oc=g.Clip;
+      Region old_clip=g.Clip;
 
       // The clip is narrowed to the given rectangle for the shape only and is restored before the
       // text is drawn.
@@ -157,12 +157,12 @@ namespace ZenroNex.Visual {
         g.DrawPolygon(line,vertices);
       }
 
-      g.Clip=oc;
-      oc.Dispose();
+      g.Clip=old_clip;
+      old_clip.Dispose();
 
-      Point o1=o;
-      o1.Offset(HPADDING,VPADDING+foot_height);
-      base.paint(g,o1,clip);
+      Point text_origin=o;
+      text_origin.Offset(HPADDING,VPADDING+foot_height);
+      base.paint(g,text_origin,clip);
     }
 
     public override Size get_size(Graphics g) {
