@@ -37,12 +37,12 @@ namespace ZenroNex.Visual {
       try {
         Thread.Sleep(BACKGROUND_CHECK_DELAY_MS);
 
-        ProductUpdate pu=new ProductUpdate();
-        ProductDetail pi=pu.check();
+        ProductUpdate update=new ProductUpdate();
+        ProductDetail latest=update.check();
 
-        if (pi!=null) {
+        if (latest!=null) {
           owner.BeginInvoke(new ProductAvailable(product_available),
-                            Product.local_detail,pi);
+                            Product.local_detail,latest);
         }
         // The time is recorded only when the check finishes without throwing, so a failed check is
         // retried on the next run.

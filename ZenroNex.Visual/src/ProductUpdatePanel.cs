@@ -58,7 +58,7 @@ namespace ZenroNex.Visual {
     private ProductDetail _current;
     private ProductDetail _newest;
     private String _failure_reason;
-    private ProductChecked ap=null;
+    private ProductChecked _product_checked=null;
 
     // -- Designer --
 
@@ -133,13 +133,13 @@ namespace ZenroNex.Visual {
         // Subscription is locked on the panel so handlers can be added or removed from any thread
         // while on_product_checked copies the delegate.
         lock (this) {
-          ap+=value;
+          _product_checked+=value;
         }
       }
 
       remove {
         lock (this) {
-          ap-=value;
+          _product_checked-=value;
         }
       }
     }
@@ -311,12 +311,12 @@ namespace ZenroNex.Visual {
       updater.progress+=updater_progress;
 
       try {
-        ProductDetail pi=updater.check();
+        ProductDetail detail=updater.check();
 
         // thread is cleared before marshalling the result, so check() can be called again as soon
         // as the callback runs.
         thread=null;
-        BeginInvoke(new CheckSucceeded(check_succeeded),new Object[] { pi });
+        BeginInvoke(new CheckSucceeded(check_succeeded),new Object[] { detail });
       }
       catch (Exception e) {
         // An abort may arrive wrapped in another exception; abort() resets the labels and raises
@@ -392,7 +392,7 @@ namespace ZenroNex.Visual {
     }
 
     protected virtual void on_product_checked(Result x) {
-      ProductChecked handler=ap;
+      ProductChecked handler=_product_checked;
 
       if (handler!=null) {
         handler(this,new ProductCheckedArgs(x));
