@@ -60,12 +60,12 @@ namespace ZenroNex.Visual {
                                     latest[ProductDetail.VERSION],
                                     current[ProductDetail.VERSION]);
       // Yes is the default button, and choosing it opens the download address.
-      DialogResult yes=MessageBox.Show(message,res["productavailable.caption"],
-                                       MessageBoxButtons.YesNo,
-                                       MessageBoxIcon.Question,
-                                       MessageBoxDefaultButton.Button1);
+      DialogResult answer=MessageBox.Show(message,res["productavailable.caption"],
+                                          MessageBoxButtons.YesNo,
+                                          MessageBoxIcon.Question,
+                                          MessageBoxDefaultButton.Button1);
 
-      if (yes==DialogResult.Yes) {
+      if (answer==DialogResult.Yes) {
         UriUtil.open(latest[ProductDetail.DOWNLOAD]);
       }
     }

@@ -68,21 +68,21 @@ namespace ZenroNex.Visual {
 
     public static List<NamedColor> get_all_colors() {
       List<NamedColor> colors=new List<NamedColor>();
-      PropertyInfo[] names=typeof(Color).GetProperties(BindingFlags.Static|
-                                                       BindingFlags.Public);
+      PropertyInfo[] properties=typeof(Color).GetProperties(BindingFlags.Static|
+                                                            BindingFlags.Public);
 
-      if (names!=null) {
+      if (properties!=null) {
         ResourceManagerJSON res=new ResourceManagerJSON(typeof(NamedColor));
 
-        foreach (PropertyInfo name in names) {
-          Object value=name.GetValue(null,null);
+        foreach (PropertyInfo property in properties) {
+          Object value=property.GetValue(null,null);
 
           if (value!=null) {
             Color c=(Color)value;
 
             // System, empty and partly transparent colours such as Transparent are left out.
             if ((!c.IsSystemColor)&&(!c.IsEmpty)&&(c.A==255)) {
-              String enum_name=name.Name;
+              String enum_name=property.Name;
               String res_name=res.GetString(enum_name);
               // When no localized string exists, the property name is used as the display name.
               String display_name=(res_name!=null)?res_name:enum_name;

@@ -90,16 +90,16 @@ namespace ZenroNex.Visual
 
 		public static Icon get_file_icon_by_extension(string path_or_ext, IconSize size)
 		{
-			bool attribute_flag = false;
+			bool has_extension = false;
 
 			// A name with no extension, or an empty or trailing-dot name, falls back to the
 			// generic file icon.
 			string ext = Path.GetExtension(path_or_ext);
 			if (!String.IsNullOrEmpty(ext))
-				attribute_flag = true;
+				has_extension = true;
 
 			Icon result;
-			if (attribute_flag)
+			if (has_extension)
 				result = get_icon(ext, size, Platform.SHGFI_USEFILEATTRIBUTES, Platform.FILE_ATTRIBUTE_NORMAL);
 			else
 				result = get_file_icon_generic(size);
