@@ -237,8 +237,8 @@ namespace ZenroNex.Visual {
       // Dark colours (value under 0.7) get a white ring so the highlight stays visible against
       // them.
       return v < 0.7f
-        ? (Brush)white_brush
-        : (Brush)black_brush;
+        ? white_brush
+        : black_brush;
     }
     
     private Rectangle swatch_rect(int swatch) {

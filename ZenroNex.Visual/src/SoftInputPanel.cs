@@ -44,7 +44,7 @@ namespace ZenroNex.Visual
 			/// </summary>
 			protected override void WndProc(ref Message m)
 			{
-				int wparam = ((IntPtr)m.WParam).ToInt32();
+				int wparam = m.WParam.ToInt32();
 				if (m.Msg == WM_WININICHANGE)
 				{
 					if (wparam == SPI_SETSIPINFO || wparam == SPI_SETCURRENTIM)
