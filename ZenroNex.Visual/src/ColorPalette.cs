@@ -196,13 +196,10 @@ namespace ZenroNex.Visual {
         
         //paint selected swatch border
         if (selected_swatch == swatch) {
-          NamedColor selected = colors[swatch];
-          Color c = selected.color;
-          
           // The highlight ring sits inside the black outer border, and the colour fill shrinks
           // again below, so a selected swatch shows a fill one border narrower per side.
           sr.Inflate(-border_size.value, -border_size.value);
-          paint_border(g, sr, get_highlight_brush(c));
+          paint_border(g, sr, get_highlight_brush(colors[swatch].color));
         }
         
         //paint swatch

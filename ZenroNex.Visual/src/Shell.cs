@@ -78,14 +78,12 @@ namespace ZenroNex.Visual
 			if (state == FolderState.OPENED)
 				flags |= Platform.SHGFI_OPENICON;
 
-			Icon result = get_icon("\\", size, flags, Platform.FILE_ATTRIBUTE_DIRECTORY);
-			return result;
+			return get_icon("\\", size, flags, Platform.FILE_ATTRIBUTE_DIRECTORY);
 		}
 
 		public static Icon get_file_icon_generic(IconSize size)
 		{
-			Icon result = get_icon("\\", size, Platform.SHGFI_USEFILEATTRIBUTES, Platform.FILE_ATTRIBUTE_NORMAL);
-			return result;
+			return get_icon("\\", size, Platform.SHGFI_USEFILEATTRIBUTES, Platform.FILE_ATTRIBUTE_NORMAL);
 		}
 
 		public static Icon get_file_icon_by_extension(string path_or_ext, IconSize size)
@@ -111,8 +109,7 @@ namespace ZenroNex.Visual
 		{
 			// No USEFILEATTRIBUTES here, so the path must really exist; otherwise the lookup fails
 			// and get_icon throws.
-			Icon result = get_icon(path, size, 0, Platform.FILE_ATTRIBUTE_NORMAL);
-			return result;
+			return get_icon(path, size, 0, Platform.FILE_ATTRIBUTE_NORMAL);
 		}
 
 		private static Icon get_icon(string path, IconSize size, UInt32 flags, UInt32 attrs)
