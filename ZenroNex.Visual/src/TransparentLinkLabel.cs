@@ -46,7 +46,7 @@ namespace ZenroNex.Visual
 		{
 			// Carriage return is treated as a click and marked handled so it is not processed
 			// further.
-			if (e.KeyChar == '\x0D' || e.KeyChar == '\x0D')
+			if (e.KeyChar == '\x0D')
 			{
 				e.Handled = true;
 				this.OnClick(e);
