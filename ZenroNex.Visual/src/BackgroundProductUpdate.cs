@@ -37,12 +37,12 @@ namespace ZenroNex.Visual {
       try {
         Thread.Sleep(BACKGROUND_CHECK_DELAY_MS);
 
-        ProductUpdate pu=new ProductUpdate();
-        ProductDetail pi=pu.check();
+        ProductUpdate update=new ProductUpdate();
+        ProductDetail latest=update.check();
 
-        if (pi!=null) {
+        if (latest!=null) {
           owner.BeginInvoke(new ProductAvailable(product_available),
-                            Product.local_detail,pi);
+                            Product.local_detail,latest);
         }
         // The time is recorded only when the check finishes without throwing, so a failed check is
         // retried on the next run.
@@ -60,12 +60,12 @@ namespace ZenroNex.Visual {
                                     latest[ProductDetail.VERSION],
                                     current[ProductDetail.VERSION]);
       // Yes is the default button, and choosing it opens the download address.
-      DialogResult yes=MessageBox.Show(message,res["productavailable.caption"],
-                                       MessageBoxButtons.YesNo,
-                                       MessageBoxIcon.Question,
-                                       MessageBoxDefaultButton.Button1);
+      DialogResult answer=MessageBox.Show(message,res["productavailable.caption"],
+                                          MessageBoxButtons.YesNo,
+                                          MessageBoxIcon.Question,
+                                          MessageBoxDefaultButton.Button1);
 
-      if (yes==DialogResult.Yes) {
+      if (answer==DialogResult.Yes) {
         UriUtil.open(latest[ProductDetail.DOWNLOAD]);
       }
     }

@@ -196,13 +196,10 @@ namespace ZenroNex.Visual {
         
         //paint selected swatch border
         if (selected_swatch == swatch) {
-          NamedColor selected = colors[swatch];
-          Color c = selected.color;
-          
           // The highlight ring sits inside the black outer border, and the colour fill shrinks
           // again below, so a selected swatch shows a fill one border narrower per side.
           sr.Inflate(-border_size.value, -border_size.value);
-          paint_border(g, sr, get_highlight_brush(c));
+          paint_border(g, sr, get_highlight_brush(colors[swatch].color));
         }
         
         //paint swatch
@@ -237,8 +234,8 @@ namespace ZenroNex.Visual {
       // Dark colours (value under 0.7) get a white ring so the highlight stays visible against
       // them.
       return v < 0.7f
-        ? (Brush)white_brush
-        : (Brush)black_brush;
+        ? white_brush
+        : black_brush;
     }
     
     private Rectangle swatch_rect(int swatch) {
