@@ -153,9 +153,9 @@ namespace ZenroNex.Options {
         /// </summary>
         private void destroy_context() {
             foreach (Object o in context.Values) {
-                IDisposable x = o as IDisposable;
-                if (x != null) {
-                    x.Dispose();
+                IDisposable disposable = o as IDisposable;
+                if (disposable != null) {
+                    disposable.Dispose();
                 }
             }
             context = null;
