@@ -177,9 +177,8 @@ namespace ZenroNex.Options {
         private void setup_pane_info(Pane[] list) {
             panes = new PaneInfo[list.Length];
             for (int i = 0; i < list.Length; i++) {
-                Pane p = list[i];
                 PaneInfo pi = new PaneInfo();
-                pi.pane = p;
+                pi.pane = list[i];
                 pi.activate_item = null;
                 pi.loaded = false;
                 panes[i] = pi;
