@@ -99,19 +99,19 @@ namespace SokoSave.Options
 			return null;
 		}
 
-		private static string get_path(TextBox x)
+		private static string get_path(TextBox field)
 		{
-			return x.Text.Trim();
+			return field.Text.Trim();
 		}
 
-		private static string expand(string x)
+		private static string expand(string path)
 		{
-			return CoreOptions.path_expander.expand(x);
+			return CoreOptions.path_expander.expand(path);
 		}
 
-		private static string collapse(string x)
+		private static string collapse(string path)
 		{
-			return CoreOptions.path_expander.collapse(x);
+			return CoreOptions.path_expander.collapse(path);
 		}
 
 		/// <summary>
@@ -122,15 +122,15 @@ namespace SokoSave.Options
 		{
 			string msg = null;
 
-			string a = get_path(field);
+			string path = get_path(field);
 			// The existence checks run on the expanded path, but the message quotes the text as
 			// the player typed it.
-			string c = expand(a);
-			if (!Directory.Exists(c))
+			string expanded = expand(path);
+			if (!Directory.Exists(expanded))
 			{
 				// A file with the same name blocks creation, so it gets its own message instead of
 				// the exception text.
-				if (File.Exists(c))
+				if (File.Exists(expanded))
 				{
 					msg = new ResourceManagerJSON(typeof(FoldersPane))["error.notfolder"];
 				}
@@ -138,7 +138,7 @@ namespace SokoSave.Options
 				{
 					try
 					{
-						Directory.CreateDirectory(c);
+						Directory.CreateDirectory(expanded);
 					}
 					catch (Exception e)
 					{
@@ -163,13 +163,13 @@ namespace SokoSave.Options
 				}
 
 				// With an empty path there is nothing to append, so the full stop is put back.
-				if (String.IsNullOrEmpty(a))
+				if (String.IsNullOrEmpty(path))
 				{
 					b.Append('.');
 				}
 				else
 				{
-					b.Append(": ").Append(a);
+					b.Append(": ").Append(path);
 				}
 
 				return b.ToString();
