@@ -112,10 +112,10 @@ namespace SokoSave.Options
 			HardwareKeys hwk = VisualOptions.orientation_hardware_button;
 
 			// HardwareKeys.None means no button is assigned; any other value ticks the checkbox.
-			bool y = hwk != HardwareKeys.None;
-			checkbox.Checked = y;
-			combo.Enabled = y;
-			if (y)
+			bool assigned = hwk != HardwareKeys.None;
+			checkbox.Checked = assigned;
+			combo.Enabled = assigned;
+			if (assigned)
 			{
 				for (int i = 0; i < BUTTONS.Length; i++)
 				{
@@ -136,10 +136,10 @@ namespace SokoSave.Options
 			HardwareKeys hwk = HardwareKeys.None;
 			if (checkbox.Checked)
 			{
-				int j = combo.SelectedIndex;
-				if (j >= 0  && j < BUTTONS.Length)
+				int index = combo.SelectedIndex;
+				if (index >= 0  && index < BUTTONS.Length)
 				{
-					hwk = BUTTONS[j];
+					hwk = BUTTONS[index];
 				}
 			}
 			VisualOptions.orientation_hardware_button = hwk;
