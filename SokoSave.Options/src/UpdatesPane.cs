@@ -245,11 +245,11 @@ namespace SokoSave.Options
             enable_interval( auto_switch.Checked );
         }
 
-        private void enable_interval( bool x )
+        private void enable_interval( bool enable )
         {
             foreach( RadioButton r in intervals )
             {
-                r.Enabled = x;
+                r.Enabled = enable;
             }
         }
 
