@@ -100,13 +100,13 @@ namespace SokoSave.Options
         /// synced from the switches before it is shown.
         /// </summary>
         public void activate(Context c) {
-            string prd = c.lookup<string>(
+            string pref_root = c.lookup<string>(
                 OptionsDialog.PREF_ROOT_CONTEXT_KEY, null);
             // With no root key in the context, the split view gets a null pref root instead of a
             // dotted path.
-            split_view.pref_root = (prd == null
+            split_view.pref_root = (pref_root == null
                 ? null
-                : prd + '.' + PREF_ROOT_PANE);
+                : pref_root + '.' + PREF_ROOT_PANE);
             puzzle_preview = c.lookup<PuzzlePreview>(ContextTag.PUZZLE_PREVIEW);
             puzzle_preview.assert_unparented();
             puzzle_preview.score_overlay_visible = score_overlay_switch.Checked;
