@@ -195,8 +195,8 @@ namespace SokoSave.Options {
       }
     }
 
-    private void init_game_state(PuzzlePreview x) {
-      game = new Game(x.view.puzzle);
+    private void init_game_state(PuzzlePreview preview) {
+      game = new Game(preview.view.puzzle);
       game.set_assist_mode(compute_assist_mode());
       // The median box is chosen so the sample shows a typical number of box moves, e.g. with
       // counts 2, 5, 9 the box with 5 is picked.
@@ -238,7 +238,7 @@ namespace SokoSave.Options {
         Game g, Coord start, Game.AssistMode mode) {
       List<Coord> result = new List<Coord>();
       Puzzle puzzle = g.puzzle;
-      Game.AssistMode mode_0 = g.get_assist_mode();
+      Game.AssistMode old_mode = g.get_assist_mode();
       g.set_assist_mode(mode);
       // Clicking an already selected cell would deselect it and leave nothing highlighted.
       bool was_selected = puzzle.is_selected(start);
@@ -258,7 +258,7 @@ namespace SokoSave.Options {
       if (!was_selected) {
         g.click_non_destination(start);
       }
-      g.set_assist_mode(mode_0);
+      g.set_assist_mode(old_mode);
       return result;
     }
 
