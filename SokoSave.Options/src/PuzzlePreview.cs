@@ -124,11 +124,11 @@ namespace SokoSave.Options {
     /// </summary>
     private static ScoreOverlay create_score_overlay(Puzzle p) {
       Random rng = new Random();
-      int s = 1000;
+      int score = 1000;
       List<Scorer> scorers = new List<Scorer>();
       Game g = new Game(p);
       foreach (Scorer item in g.scorers) {
-        scorers.Add(new ScorerPreview(s = rng.Next(s) + 1,
+        scorers.Add(new ScorerPreview(score = rng.Next(score) + 1,
                                       item.get_name(), item.get_short_name()));
       }
       return new ScoreOverlay(VisualOptions.overlay_font, Color.White, 
