@@ -25,7 +25,7 @@ namespace SokoSave.Options
 		/// </summary>
 		public VelocityControl() {
 			string[] speed_keys;
-			int x;
+			int i;
 
 			this.state = State.OFF;
             this.timer = null;
@@ -41,8 +41,8 @@ namespace SokoSave.Options
 				"speed.veryslow", "speed.slow", "speed.medium",
 				"speed.fast", "speed.veryfast"};
 			levels = new string[speed_keys.Length];
-			for(x = 0; x < speed_keys.Length; x++) {
-				levels[x] = manager[speed_keys[x]];
+			for(i = 0; i < speed_keys.Length; i++) {
+				levels[i] = manager[speed_keys[i]];
 			}
 
             InitializeComponent();
@@ -175,13 +175,13 @@ namespace SokoSave.Options
 
         #region Maintenance
         private int compute_preferred_height() {
-            int py;
+            int height;
             if(this.can_disable_animation) {
-                py = this.animate_switch.Bottom;
+                height = this.animate_switch.Bottom;
             } else {
-                py = this.preview.Bottom;
+                height = this.preview.Bottom;
             }
-            return(py);
+            return(height);
         }
 
         /// <summary>
@@ -212,14 +212,14 @@ namespace SokoSave.Options
         }
 
         /// <summary>
-        /// Negative x turns animation off and keeps its magnitude on the slider. animate_click is
-        /// called directly so the slider's enabled state and the overlay update even when Checked
-        /// does not change.
+        /// A negative delay turns animation off and keeps its magnitude on the slider.
+        /// animate_click is called directly so the slider's enabled state and the overlay update
+        /// even when Checked does not change.
         /// </summary>
-        private void assign_delay(int x) {
-			this.animate_switch.Checked = (x >= 0);
+        private void assign_delay(int delay) {
+			this.animate_switch.Checked = (delay >= 0);
 			this.animate_click(null, null);
-            this.slider.value = -Math.Abs(x);
+            this.slider.value = -Math.Abs(delay);
 			this.slider_moved(null, null);
 			return;
         }
@@ -433,14 +433,14 @@ namespace SokoSave.Options
         /// step makes the array size negative.
         /// </summary>
         private void rebuild_preview() {
-            char[] xtc = new char[this.compute_steps() - 1];
-            for(int cx = 0; cx < xtc.Length; cx++) {
-                xtc[cx] = '_';
+            char[] floor = new char[this.compute_steps() - 1];
+            for(int i = 0; i < floor.Length; i++) {
+                floor[i] = '_';
             }
-            string story = "@$" + new string(xtc) + ".";
+            string row = "@$" + new string(floor) + ".";
             PuzzleSource.Header header = new PuzzleSource.Header(new string[0]);
             Puzzle puzzle = new Puzzle(new PuzzleSource(
-                null, header, new string[] { story }));
+                null, header, new string[] { row }));
             puzzle.set_orientation(new Coord(0, 0), Direction.right);
             puzzle.set_orientation(new Coord(1, 0), Direction.right);
             this.preview.puzzle = puzzle;
