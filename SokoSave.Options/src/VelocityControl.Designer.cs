@@ -36,7 +36,7 @@ namespace SokoSave.Options
 			this.animate_switch.CheckState = System.Windows.Forms.CheckState.Checked;
 			resources.ApplyResources(this.animate_switch, "animate_switch");
 			this.animate_switch.Name = "animate_switch";
-			this.animate_switch.CheckStateChanged += new System.EventHandler(this.animate_click);
+			this.animate_switch.CheckStateChanged += new System.EventHandler(this.animate_changed);
 			// 
 			// slider
 			// 

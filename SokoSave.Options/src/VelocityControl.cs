@@ -213,12 +213,12 @@ namespace SokoSave.Options
 
         /// <summary>
         /// A negative delay turns animation off and keeps its magnitude on the slider.
-        /// animate_click is called directly so the slider's enabled state and the overlay update
+        /// animate_changed is called directly so the slider's enabled state and the overlay update
         /// even when Checked does not change.
         /// </summary>
         private void assign_delay(int delay) {
 			this.animate_switch.Checked = (delay >= 0);
-			this.animate_click(null, null);
+			this.animate_changed(null, null);
             this.slider.value = -Math.Abs(delay);
 			this.slider_moved(null, null);
 			return;
@@ -234,7 +234,7 @@ namespace SokoSave.Options
             }
 		}
 
-		private void animate_click(object sender, EventArgs e) {
+		private void animate_changed(object sender, EventArgs e) {
 			this.slider.Enabled = this.animate_switch.Checked;
 			this.refresh_feedback();
             this.reset_state();
