@@ -82,11 +82,9 @@ namespace SokoSave.Options {
 		}
 		
 		static private IEnumerable<PathClassifier> get_classifiers() {
-			PathClassifier[] classifiers = {
+			return new PathClassifier[] {
 				new ZipPathClassifier()
 			};
-			
-			return classifiers;
 		}
 		
 		static private Filter get_filter() {
@@ -176,11 +174,9 @@ namespace SokoSave.Options {
 
 		public MenuItem[] get_menu_items() {
 			
-			MenuItem[] items = new MenuItem[] {
+			return new MenuItem[] {
 				browser_view.new_refresh_item()
 			};
-			
-			return items;
 		}
 
 		#endregion

@@ -34,8 +34,7 @@ namespace SokoSave.Options
 			this.allow_instantaneous = true;
 			this.feedback_overlay = create_feedback_overlay();
 
-			Type me = typeof(VelocityControl);
-			ResourceManagerJSON manager = new ResourceManagerJSON(me);
+			ResourceManagerJSON manager = new ResourceManagerJSON(typeof(VelocityControl));
 			instant = manager["speed.instantaneous"];
 			speed_keys = new string[] {
 				"speed.veryslow", "speed.slow", "speed.medium",
@@ -66,10 +65,9 @@ namespace SokoSave.Options
             Font font = new Font(VisualOptions.OVERLAY_FONT_FAMILY_DEFAULT,
                 (float)VisualOptions.OVERLAY_FONT_SIZE_DEFAULT,
                 VisualOptions.OVERLAY_FONT_STYLE_DEFAULT);
-            MaskedTextOverlay overlay = new MaskedTextOverlay(
+            return new MaskedTextOverlay(
                 font, Color.White, HorizontalAlignment.Center, 
                 String.Empty, MaskInfo.outline_masks());
-            return(overlay);
         }
 
         /// <summary>
