@@ -197,8 +197,8 @@ namespace SokoSave.Options
     private void select_background()
     {
       VirtualPath initial_path = this.selected_image != null
-        ?                        this.selected_image
-        : (VirtualPath) new ColorItem.ColorPath(selected_color)
+        ? this.selected_image
+        : new ColorItem.ColorPath(selected_color)
       ;
 
       browser_view.select_path(initial_path);

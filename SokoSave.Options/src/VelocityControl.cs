@@ -63,7 +63,7 @@ namespace SokoSave.Options
 
         static private TextOverlay create_feedback_overlay() {
             Font font = new Font(VisualOptions.OVERLAY_FONT_FAMILY_DEFAULT,
-                (float)VisualOptions.OVERLAY_FONT_SIZE_DEFAULT,
+                VisualOptions.OVERLAY_FONT_SIZE_DEFAULT,
                 VisualOptions.OVERLAY_FONT_STYLE_DEFAULT);
             return new MaskedTextOverlay(
                 font, Color.White, HorizontalAlignment.Center, 
