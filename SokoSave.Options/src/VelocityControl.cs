@@ -25,7 +25,7 @@ namespace SokoSave.Options
 		/// </summary>
 		public VelocityControl() {
 			string[] speed_keys;
-			int x;
+			int i;
 
 			this.state = State.OFF;
             this.timer = null;
@@ -34,15 +34,14 @@ namespace SokoSave.Options
 			this.allow_instantaneous = true;
 			this.feedback_overlay = create_feedback_overlay();
 
-			Type me = typeof(VelocityControl);
-			ResourceManagerJSON manager = new ResourceManagerJSON(me);
+			ResourceManagerJSON manager = new ResourceManagerJSON(typeof(VelocityControl));
 			instant = manager["speed.instantaneous"];
 			speed_keys = new string[] {
 				"speed.veryslow", "speed.slow", "speed.medium",
 				"speed.fast", "speed.veryfast"};
 			levels = new string[speed_keys.Length];
-			for(x = 0; x < speed_keys.Length; x++) {
-				levels[x] = manager[speed_keys[x]];
+			for(i = 0; i < speed_keys.Length; i++) {
+				levels[i] = manager[speed_keys[i]];
 			}
 
             InitializeComponent();
@@ -64,12 +63,11 @@ namespace SokoSave.Options
 
         static private TextOverlay create_feedback_overlay() {
             Font font = new Font(VisualOptions.OVERLAY_FONT_FAMILY_DEFAULT,
-                (float)VisualOptions.OVERLAY_FONT_SIZE_DEFAULT,
+                VisualOptions.OVERLAY_FONT_SIZE_DEFAULT,
                 VisualOptions.OVERLAY_FONT_STYLE_DEFAULT);
-            MaskedTextOverlay overlay = new MaskedTextOverlay(
+            return new MaskedTextOverlay(
                 font, Color.White, HorizontalAlignment.Center, 
                 String.Empty, MaskInfo.outline_masks());
-            return(overlay);
         }
 
         /// <summary>
@@ -175,13 +173,13 @@ namespace SokoSave.Options
 
         #region Maintenance
         private int compute_preferred_height() {
-            int py;
+            int height;
             if(this.can_disable_animation) {
-                py = this.animate_switch.Bottom;
+                height = this.animate_switch.Bottom;
             } else {
-                py = this.preview.Bottom;
+                height = this.preview.Bottom;
             }
-            return(py);
+            return(height);
         }
 
         /// <summary>
@@ -212,14 +210,14 @@ namespace SokoSave.Options
         }
 
         /// <summary>
-        /// Negative x turns animation off and keeps its magnitude on the slider. animate_click is
-        /// called directly so the slider's enabled state and the overlay update even when Checked
-        /// does not change.
+        /// A negative delay turns animation off and keeps its magnitude on the slider.
+        /// animate_changed is called directly so the slider's enabled state and the overlay update
+        /// even when Checked does not change.
         /// </summary>
-        private void assign_delay(int x) {
-			this.animate_switch.Checked = (x >= 0);
-			this.animate_click(null, null);
-            this.slider.value = -Math.Abs(x);
+        private void assign_delay(int delay) {
+			this.animate_switch.Checked = (delay >= 0);
+			this.animate_changed(null, null);
+            this.slider.value = -Math.Abs(delay);
 			this.slider_moved(null, null);
 			return;
         }
@@ -234,7 +232,7 @@ namespace SokoSave.Options
             }
 		}
 
-		private void animate_click(object sender, EventArgs e) {
+		private void animate_changed(object sender, EventArgs e) {
 			this.slider.Enabled = this.animate_switch.Checked;
 			this.refresh_feedback();
             this.reset_state();
@@ -433,14 +431,14 @@ namespace SokoSave.Options
         /// step makes the array size negative.
         /// </summary>
         private void rebuild_preview() {
-            char[] xtc = new char[this.compute_steps() - 1];
-            for(int cx = 0; cx < xtc.Length; cx++) {
-                xtc[cx] = '_';
+            char[] floor = new char[this.compute_steps() - 1];
+            for(int i = 0; i < floor.Length; i++) {
+                floor[i] = '_';
             }
-            string story = "@$" + new string(xtc) + ".";
+            string row = "@$" + new string(floor) + ".";
             PuzzleSource.Header header = new PuzzleSource.Header(new string[0]);
             Puzzle puzzle = new Puzzle(new PuzzleSource(
-                null, header, new string[] { story }));
+                null, header, new string[] { row }));
             puzzle.set_orientation(new Coord(0, 0), Direction.right);
             puzzle.set_orientation(new Coord(1, 0), Direction.right);
             this.preview.puzzle = puzzle;
