@@ -370,19 +370,19 @@ namespace SokoSave.Core
 			Boolean result = false;
 
 			int x = c.x, y = c.y;
-			CellMask l = grid[y, x];
-			if (!map[y, x] && Puzzle.is_valid(l))
+			CellMask mask = grid[y, x];
+			if (!map[y, x] && Puzzle.is_valid(mask))
 			{
-				if (Puzzle.is_goal(l))
+				if (Puzzle.is_goal(mask))
 					result = true;
 				else
 				{
-					Coord d = c.move(dir, grid.get_width(), grid.get_height());
+					Coord beyond = c.move(dir, grid.get_width(), grid.get_height());
 					// The fill pulls backwards, so the cell reached in dir is entered from a
 					// neighbour, and the puller needs one more accessible cell beyond it in the
 					// same direction.
-					result = Puzzle.is_accessible(l) && !d.is_null()
-						&& Puzzle.is_accessible(grid[d.y, d.x]);
+					result = Puzzle.is_accessible(mask) && !beyond.is_null()
+						&& Puzzle.is_accessible(grid[beyond.y, beyond.x]);
 				}
 				map[y, x] = result;
 			}
@@ -903,13 +903,13 @@ namespace SokoSave.Core
 		{
 			// The trailing plain moves are undone, a shorter route is searched for, and then
 			// either the original moves are redone or the new route is recorded in their place.
-			Int32 undo_js = history.trailing_moves_count();
+			Int32 undo_count = history.trailing_moves_count();
 
-			if (undo_js != 0)
+			if (undo_count != 0)
 			{
 				Direction orig_undo_dir = Direction.illegal;
 				Coord c = Coord.null_coord();
-				for (Int32 i = 0; i < undo_js; ++i)
+				for (Int32 i = 0; i < undo_count; ++i)
 				{
 					Boolean ignored;
 					orig_undo_dir = history.undo(out c, out ignored);
@@ -933,9 +933,9 @@ namespace SokoSave.Core
 					puzzle.move_pusher(c, target);
 					// A path never comes out longer than the original walk, so an equal count
 					// means nothing was gained.
-					if (undo_js == better_path.Count) // No shorter path; redo the original moves.
+					if (undo_count == better_path.Count) // No shorter path; redo the original moves.
 					{
-						for (Int32 i = 0; i < undo_js; ++i)
+						for (Int32 i = 0; i < undo_count; ++i)
 						{
 							Boolean ignored;
 							history.redo(out c, out ignored);
@@ -986,19 +986,19 @@ namespace SokoSave.Core
 		{
 			int width = puzzle.width, height = puzzle.height;
 			Coord cc = pusher;
-			Coord aux1 = cc.move(d, width, height);
-			if (!aux1.is_null())
+			Coord ahead = cc.move(d, width, height);
+			if (!ahead.is_null())
 			{
 				Boolean is_push = false;
-				if (puzzle.is_box(aux1))
+				if (puzzle.is_box(ahead))
 				{
-					Coord aux2 = aux1.move(d, width, height);
+					Coord beyond = ahead.move(d, width, height);
 					// A box can be pushed only when the cell beyond it is inside the board and
 					// empty.
-					if (!aux2.is_null() && puzzle.is_empty(aux2))
+					if (!beyond.is_null() && puzzle.is_empty(beyond))
 						is_push = true;
 				}
-				if (is_push || puzzle.is_empty(aux1))
+				if (is_push || puzzle.is_empty(ahead))
 				{
 					// The walk is shortened before this move is recorded, so that the move itself
 					// is not part of the trailing moves that get rewritten.
@@ -1127,7 +1127,7 @@ namespace SokoSave.Core
 		{
 			Coord src;
 			Boolean is_push;
-			Direction revert_dir = is_redo
+			Direction move_dir = is_redo
 				? history.redo(out src, out is_push)
 				: history.undo(out src, out is_push);
 
@@ -1140,8 +1140,8 @@ namespace SokoSave.Core
 			}
 
 			return is_redo
-				? redo_move(revert_dir, is_push)
-				: undo_move(revert_dir, is_push);
+				? redo_move(move_dir, is_push)
+				: undo_move(move_dir, is_push);
 		}
 
 		/// <summary>
@@ -1598,16 +1598,16 @@ namespace SokoSave.Core
 				result.Add(d);
 				Direction d1 = d.opposite();
 				c = c.move(d1);
-				PusherMove mm = map[c.y, c.x];
-				d = mm.dir;
+				PusherMove current = map[c.y, c.x];
+				d = current.dir;
 				// When the cell further back along the same line is also one step closer, the path
 				// keeps going straight. Among equal-length paths this gives fewer turns.
 				if (!d.is_illegal())
 					if (c.can_move(d1, width, height))
 					{
-						Coord d2 = c.move(d1);
-						PusherMove mm2 = map[d2.y, d2.x];
-						if (!mm2.dir.is_illegal() && mm2.dist == mm.dist - 1)
+						Coord further = c.move(d1);
+						PusherMove further_move = map[further.y, further.x];
+						if (!further_move.dir.is_illegal() && further_move.dist == current.dist - 1)
 							d = d1.opposite();
 					}
 			}
@@ -1650,13 +1650,13 @@ namespace SokoSave.Core
 				Direction hint_dir)
 		{
 			PusherMove[,] map = compute_pusher_path_map(src, dest);
-			Coord associate = dest.move(hint_dir);
+			Coord beyond = dest.move(hint_dir);
 			// The cell one step past dest in hint_dir is given dest's distance and hint_dir as
 			// entry, so the backtrack from it reaches dest and then follows the ordinary map. The
 			// last direction of the result is always hint_dir and is dropped below.
-			map[associate.y, associate.x] = new PusherMove(map[dest.y, dest.x].dist, hint_dir);
+			map[beyond.y, beyond.x] = new PusherMove(map[dest.y, dest.x].dist, hint_dir);
 
-			List<Direction> result = compute_pusher_path(src, associate, map);
+			List<Direction> result = compute_pusher_path(src, beyond, map);
 			// The path ends with the hint_dir step into the cell beyond dest, so removing the last
 			// element leaves a path that ends at dest.
 			result.RemoveAt(result.Count - 1);  // Remove the move beyond dest.
