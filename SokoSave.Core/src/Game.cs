@@ -985,8 +985,7 @@ namespace SokoSave.Core
 				Direction d)
 		{
 			int width = puzzle.width, height = puzzle.height;
-			Coord cc = pusher;
-			Coord ahead = cc.move(d, width, height);
+			Coord ahead = pusher.move(d, width, height);
 			if (!ahead.is_null())
 			{
 				Boolean is_push = false;
@@ -1002,8 +1001,8 @@ namespace SokoSave.Core
 				{
 					// The walk is shortened before this move is recorded, so that the move itself
 					// is not part of the trailing moves that get rewritten.
-					maybe_optimize_trailing_moves(cc, (is_push ? d : Direction.illegal));
-					history.push(cc, d, is_push);
+					maybe_optimize_trailing_moves(pusher, (is_push ? d : Direction.illegal));
+					history.push(pusher, d, is_push);
 					redo_move(d, is_push);
 				}
 				// Returns true even when a wall or box blocks the move and nothing changes. Only a
@@ -1625,8 +1624,7 @@ namespace SokoSave.Core
 					puzzle.valid_directions,
 					pusher_visit);
 
-			PusherMove[,] map = pusher_ff.flood(src, dest);
-			return map;
+			return pusher_ff.flood(src, dest);
 		}
 
 		// Compute the path map and then the path between src and dest.
@@ -1798,8 +1796,7 @@ namespace SokoSave.Core
 						{
 							// The push itself adds one pusher move. For example, a previous cost
 							// of 4 plus 2 steps to walk around gives 6, which is stored as 7.
-							Int32 c_extra = push_cost + 1;
-							map[c.y, c.x, (Byte)dir.dir - 1] = new BoxCost(dist, c_extra, min_dir);
+							map[c.y, c.x, (Byte)dir.dir - 1] = new BoxCost(dist, push_cost + 1, min_dir);
 							result = true;
 						}
 					}

@@ -53,7 +53,7 @@ namespace SokoSave.Core
         {
             moves.RemoveRange(pos, moves.Count - pos);
             moves.Add(new Move(pusher, d, is_push));
-            Direction ignored = redo(out pusher, out is_push);
+            redo(out pusher, out is_push);
         }
 
         public Direction undo(out Coord pusher, out bool is_push)
