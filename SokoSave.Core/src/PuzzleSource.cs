@@ -264,14 +264,14 @@ namespace SokoSave.Core
                 if (hidden_lines == null)
                     return _lines_raw;
 
-                var src = new List<string>();
+                var visible = new List<string>();
 
                 for (int i = 0; i < _lines_raw.Length; i++) {
                     if (hidden_lines[i] == false)
-                        src.Add(_lines_raw[i]);
+                        visible.Add(_lines_raw[i]);
                 }
 
-                return src.ToArray();
+                return visible.ToArray();
             }
 
             private static readonly Regex split_regex = new Regex(@"\\n");

@@ -43,14 +43,14 @@ namespace SokoSave.Core
           steps++;
           if (is_push) {
             // The box being pushed sits one step from the pusher in direction d.
-            var done_box = c.move(d);
+            var pushed_box = c.move(d);
 
-            if (done_box != box || d != push_dir)
+            if (pushed_box != box || d != push_dir)
               marks.Push(new Mark(steps, box, push_dir));
 
             // After the push the box is one further along, which is where the next push in the
             // same line must find it.
-            box = done_box.move(d);
+            box = pushed_box.move(d);
             push_dir = d;
           }
         }
