@@ -6,7 +6,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 
 using ZenroNex.Core;
-using ResourceManager = ZenroNex.Core.ResourceManagerJSON;
 
 namespace SokoSave.Core
 {
@@ -535,7 +534,7 @@ namespace SokoSave.Core
                 ret = file_name;
 
             if (string.IsNullOrEmpty(ret))
-                ret = new ResourceManager(typeof(PuzzleSource))["unknown"];
+                ret = new ResourceManagerJSON(typeof(PuzzleSource))["unknown"];
 
             // When the name differs from the file name, ignoring case, both are shown, e.g. file
             // "lvl1" and name Alpha give lvl1 "Alpha".
