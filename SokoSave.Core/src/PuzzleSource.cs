@@ -6,7 +6,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 
 using ZenroNex.Core;
-using ResourceManager = ZenroNex.Core.ResourceManagerJSON;
 
 namespace SokoSave.Core
 {
@@ -264,14 +263,14 @@ namespace SokoSave.Core
                 if (hidden_lines == null)
                     return _lines_raw;
 
-                var src = new List<string>();
+                var visible = new List<string>();
 
                 for (int i = 0; i < _lines_raw.Length; i++) {
                     if (hidden_lines[i] == false)
-                        src.Add(_lines_raw[i]);
+                        visible.Add(_lines_raw[i]);
                 }
 
-                return src.ToArray();
+                return visible.ToArray();
             }
 
             private static readonly Regex split_regex = new Regex(@"\\n");
@@ -535,7 +534,7 @@ namespace SokoSave.Core
                 ret = file_name;
 
             if (string.IsNullOrEmpty(ret))
-                ret = new ResourceManager(typeof(PuzzleSource))["unknown"];
+                ret = new ResourceManagerJSON(typeof(PuzzleSource))["unknown"];
 
             // When the name differs from the file name, ignoring case, both are shown, e.g. file
             // "lvl1" and name Alpha give lvl1 "Alpha".
