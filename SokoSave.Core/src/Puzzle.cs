@@ -54,10 +54,10 @@ namespace SokoSave.Core
         
         // grid cell composites
 
-        BOX_OFF_GOAL = BOX | EMPTY,
         /// <summary>
         /// BOX_OFF_GOAL includes EMPTY, so box cells also test positive for the EMPTY bit.
         /// </summary>
+        BOX_OFF_GOAL = BOX | EMPTY,
         BOX_ON_GOAL  = BOX | GOAL,
 
         PUSHER_OFF_GOAL = PUSHER | EMPTY,
