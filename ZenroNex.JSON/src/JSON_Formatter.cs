@@ -50,7 +50,7 @@ namespace ZenroNex.JSON {
 		}
 
 		/// <summary>
-		/// Parses and formats the given JSON string.
+		/// Formats the given JSON value.
 		/// </summary>
 		public string format (JSON_Value root)
 		{
