@@ -280,7 +280,7 @@ public class SkinCommon : SkinBase {
 	}
 
 	/// <summary>
-	/// Decompress an image by key name. If the key name is not found, then this function
+	/// Cuts the tile named by key out of the skin sheet. If the key name is not found, then this function
 	/// returns null.
 	/// </summary>
 	private static Bitmap extract(Image src, string key, SkinDef def, int size) {
